@@ -1,0 +1,53 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using AlviRo.MainApp.ViewModel.MainPage;
+using AlviRo.Model;
+using AlviRo.MainApp.ViewModel.AppInfo;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+using AlviRo.Components;
+
+namespace AlviRo.MainApp.Views.Controls
+{
+    public partial class AppInfoListItem : UserControl
+    {
+        public AppInfoListItem()
+        {
+            InitializeComponent();
+        }
+
+        private void ZuneDownload_Click(object sender, RoutedEventArgs e)
+        {
+            // Each menu action expects an ApplicationInfo as the DataContext.
+            var info = DataContext as ApplicationInfo;
+            ApplicationDownloadHandler.ProcessZuneDownload(info.ZuneUrl);
+        }
+
+        private void FreeDownload_Click(object sender, RoutedEventArgs e)
+        {
+            var appInfo = DataContext as ApplicationInfo;
+            // The id is stored in settings as well as in the query string. App clears this key on
+            // exit.
+            IsolatedStorageSettingsHelper.SetValue("AppDetailId", appInfo.AppId);
+            var action = "freedown";
+            NavigationHelper.Navigation(new Uri("/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + appInfo.AppId + "&type="+action, UriKind.Relative));
+        }
+
+        private void CommentShare_Click(object sender, RoutedEventArgs e)
+        {
+            var appInfo = DataContext as ApplicationInfo;
+            // No type is passed here, so CommentAndShare opens on its comment item.
+            NavigationHelper.Navigation(new Uri("/Views/AppInfo/CommentAndShare.xaml?id=" + appInfo.AppId+"&name="+appInfo.AppName, UriKind.Relative));  
+        }
+
+        private void Share_Click(object sender, RoutedEventArgs e)
+        {
+            var appInfo = DataContext as ApplicationInfo;
+            IsolatedStorageSettingsHelper.SetValue("AppDetailId", appInfo.AppId);
+            NavigationHelper.Navigation(new Uri("/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + appInfo.AppId, UriKind.Relative));   
+
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+
+namespace AlviRo.MainApp.Views.Controls
+{
+    public partial class ImageListItem : UserControl
+    {
+        public ImageListItem()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Exposes the source of the Img element, so callers can reuse the image that was loaded.
+        /// </summary>
+        public ImageSource GetImage()
+        {
+            return Img.Source;
+        }
+    }
+}
