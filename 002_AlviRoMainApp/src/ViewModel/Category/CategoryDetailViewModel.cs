@@ -158,15 +158,15 @@ namespace AlviRo.MainApp.ViewModel.Category
                             // and a null p throws.
                             if (p.Equals("Latest"))
                             {
-                                LoadNextPage(CategoryDetailType.Latest);
+                                LoadNextPage(CategoryDetailType.LATEST);
                             }
                             if (p.Equals("Hot"))
                             {
-                                LoadNextPage(CategoryDetailType.Hot);
+                                LoadNextPage(CategoryDetailType.HOT);
                             }
                             if (p.Equals("Recommend"))
                             {
-                                LoadNextPage(CategoryDetailType.Recommend);
+                                LoadNextPage(CategoryDetailType.RECOMMEND);
                             }
 
                         }
@@ -282,21 +282,21 @@ namespace AlviRo.MainApp.ViewModel.Category
             switch (type)
             {
 
-                case CategoryDetailType.Latest:
+                case CategoryDetailType.LATEST:
                     if (latestNextExist)
                     {
                         latestDownloader.Page += 1;
                         latestDownloader.DownloadApplicationInfoListAsync();
                     }
                     break;
-                case CategoryDetailType.Hot:
+                case CategoryDetailType.HOT:
                     if (hotNextExist)
                     {
                         hotDownloader.Page += 1;
                         hotDownloader.DownloadApplicationInfoListAsync();
                     }
                     break;
-                case CategoryDetailType.Recommend:
+                case CategoryDetailType.RECOMMEND:
                     if (recommendNextExist)
                     {
                         recommendDownloader.Page += 1;

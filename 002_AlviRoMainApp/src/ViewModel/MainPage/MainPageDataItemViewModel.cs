@@ -59,7 +59,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
                             // ListType starts as Total and is never assigned in this class, so
                             // this guard only stops a reload if something else sets it.
-                            if (ListType == SoftType.Software)
+                            if (ListType == SoftType.SOFT)
                                 return;
 
                             // The list is cleared before restarting at page 1 so items from the
@@ -91,7 +91,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                 {
                     _loadGame = new RelayCommand<ExtendListBox>((p) =>
                     {
-                        if (ListType == SoftType.Game)
+                        if (ListType == SoftType.GAME)
                             return;
                         ApplicationList.Clear();
                         LoadingNext = true;
@@ -136,7 +136,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
         public ApplicationListContextMenu AppListContextMenu { get; set; }
 
-        private SoftType ListType = SoftType.Total;
+        private SoftType ListType = SoftType.UNKOWN;
 
         private RelayCommand _init;
 
@@ -314,27 +314,27 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
             switch (type)
             {
-                case MainPageItemType.ZuneList:
+                case MainPageItemType.Zune:
                     ItemTitle = "Zune免费";
                     this.filter = "zune";
                     // The "zune" sort also sets the price to "0" inside SetSortFilter.
                     this.SetSortFilter("zune");
                     break;
 
-                case MainPageItemType.New:
+                case MainPageItemType.Latest:
                     ItemTitle = "最新分享";
                     this.filter = "latest";
                     // An empty sort string is what this list passes for the newest items.
                     this.SetSortFilter("");
                     break;
 
-                case MainPageItemType.Guess:
+                case MainPageItemType.GuessYouLike:
                     this.filter = "guessyoulike";
                     ItemTitle = "猜你喜欢";
                     this.SetSortFilter("hot");
                     break;
 
-                case MainPageItemType.Hot:
+                case MainPageItemType.Popular:
                     this.filter = "popular";
                     ItemTitle = "热门推荐";
                     this.SetSortFilter("hot");

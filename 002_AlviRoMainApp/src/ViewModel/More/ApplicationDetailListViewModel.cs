@@ -105,17 +105,17 @@ namespace AlviRo.MainApp.ViewModel.More
         {
             switch (type)
             {
-                case MainPageItemType.ZuneItem:
+                case MainPageItemType.Zune:
                     SetSortFilter("zune");
                     break;
 
-                case MainPageItemType.NewestItem:
+                case MainPageItemType.Latest:
                     // The newest list is requested with an empty sort value rather than with none.
                     SetSortFilter("");
                     break;
 
-                case MainPageItemType.HotItem:
-                case MainPageItemType.DzoneItem:
+                case MainPageItemType.Popular:
+                case MainPageItemType.GuessYouLike:
                     SetSortFilter("hot");
                     break;
 

@@ -1,4 +1,3 @@
-using AlviRo.MainApp.Model;
 using AlviRo.Model;
 using System.Windows;
 using System.Windows.Controls;

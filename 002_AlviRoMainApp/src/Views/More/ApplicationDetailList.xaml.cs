@@ -41,15 +41,15 @@ namespace AlviRo.MainApp.Views.More
                 // type is null when the query has no "type", and Equals would then throw.
                 if (type.Equals("zune"))
                 {
-                    dataContext = new ApplicationDetailListViewModel(MainPageItemType.SuiZuneDown);
+                    dataContext = new ApplicationDetailListViewModel(MainPageItemType.Zune);
                 }
                 if (type.Equals("latest"))
                 {
-                    dataContext = new ApplicationDetailListViewModel(MainPageItemType.LatestApps);
+                    dataContext = new ApplicationDetailListViewModel(MainPageItemType.Latest);
                 }
                 if (type.Equals("popular"))
                 {
-                    dataContext = new ApplicationDetailListViewModel(MainPageItemType.PopularApps);
+                    dataContext = new ApplicationDetailListViewModel(MainPageItemType.Popular);
                 }
                 if (type.Equals("guessyoulike"))
                 {

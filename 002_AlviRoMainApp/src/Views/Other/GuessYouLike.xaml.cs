@@ -17,7 +17,7 @@ namespace AlviRo.MainApp.Views.Other
             InitializeComponent();
             // The data context is set on the GuessYou element rather than the page, so only that
             // element binds to the "guess you like" list.
-            GuessYou.DataContext = new MainPageDataItemViewModel(MainPageItemType.GuessYou);
+            GuessYou.DataContext = new MainPageDataItemViewModel(MainPageItemType.GuessYouLike);
             ApplicationBarBuilder.BuildApplicationBar(this, AppResources.AppResources.GuessYou, true, true, true, true, true);
         }
 

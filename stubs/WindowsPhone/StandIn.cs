@@ -1,0 +1,134 @@
+// Stand-in for the phone itself: what it shows the person (one line each on standard output), the
+// host's lifetime calls, and the person's input. Used by the launch example and the tests.
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace WindowsPhone.StandIn
+{
+    /// <summary>What the phone shows: navigations, message boxes, launched tasks.</summary>
+    public static class Screen
+    {
+        private static readonly ConcurrentDictionary<string, string> _last = new ConcurrentDictionary<string, string>();
+
+        internal static void Show(string kind, string text)
+        {
+            _last[kind] = text;
+            Console.WriteLine(kind + ": " + text);
+        }
+
+        /// <summary>The last line of a kind ("navigate", "message", "browser", "marketplace", "sms", "email"), or null.</summary>
+        public static string Last(string kind) => _last.TryGetValue(kind, out var text) ? text : null;
+
+        public static void Forget() => _last.Clear();
+    }
+
+    /// <summary>The host's part: the UI loop, the lifetime events, the shown frame.</summary>
+    public static class Phone
+    {
+        public static System.Windows.Threading.Dispatcher UiLoop => Deployment.Current.Dispatcher;
+
+        public static PhoneApplicationFrame Frame => Application.Current.RootVisual as PhoneApplicationFrame;
+
+        public static PhoneApplicationPage Page => Frame?.Content as PhoneApplicationPage;
+
+        public static bool Closed { get; private set; }
+
+        public static void Launch()
+        {
+            Closed = false;
+            foreach (var service in Application.Current.ApplicationLifetimeObjects.OfType<PhoneApplicationService>())
+                service.RaiseLaunching();
+        }
+
+        public static void Close()
+        {
+            foreach (var service in Application.Current.ApplicationLifetimeObjects.OfType<PhoneApplicationService>())
+                service.RaiseClosing();
+            Application.Current.RaiseExit();
+            Closed = true;
+        }
+
+        /// <summary>Turns the shown page.</summary>
+        public static void Turn(PageOrientation orientation) => Page.ChangeOrientation(orientation);
+    }
+
+    /// <summary>What a person does with the phone.</summary>
+    public static class Device
+    {
+        /// <summary>A tap: buttons, menu items and app-bar buttons click; other elements get MouseLeftButtonUp, bubbling until handled.</summary>
+        public static void Tap(object target)
+        {
+            switch (target)
+            {
+                case ButtonBase button:
+                    button.PerformClick();
+                    return;
+                case Microsoft.Phone.Controls.MenuItem item:
+                    item.PerformClick();
+                    return;
+                case ApplicationBarMenuItem barItem:
+                    barItem.PerformClick();
+                    return;
+            }
+            var args = new MouseButtonEventArgs { OriginalSource = target };
+            ((UIElement)target).RaiseMouseLeftButtonDown(args);
+            for (var e = target as UIElement; e != null && !args.Handled; e = VisualTreeHelper.GetParent(e) as UIElement)
+                e.RaiseMouseLeftButtonUp(args);
+        }
+
+        /// <summary>A drag by (x, y) pixels: negative y pulls up.</summary>
+        public static void Drag(UIElement target, double x, double y) => target.RaiseManipulation(new Point(x, y));
+
+        public static void Type(TextBox box, string text)
+        {
+            box.Focus();
+            box.Text = text;
+        }
+
+        public static void KeyUp(UIElement target, Key key) => target.RaiseKeyUp(new KeyEventArgs { Key = key, OriginalSource = target });
+
+        public static void Focus(UIElement target) => target.RaiseGotFocus();
+
+        public static void Unfocus(UIElement target) => target.RaiseLostFocus();
+
+        public static void Toggle(ToggleSwitch toggle) => toggle.IsChecked = toggle.IsChecked != true;
+
+        /// <summary>Scrolls a list to its end: its vertical scroll bar's value goes to the maximum.</summary>
+        public static void ScrollToEnd(DependencyObject list)
+        {
+            var bar = Descendants(list).OfType<ScrollBar>().First(b => b.Orientation == Orientation.Vertical);
+            if (bar.Maximum <= bar.Value)
+                bar.Maximum = bar.Value + 1;
+            bar.Value = bar.Maximum;
+        }
+
+        /// <summary>Chooses an item of a list, pivot or panorama.</summary>
+        public static void Choose(DependencyObject list, object item)
+        {
+            if (list is LongListSelector longList)
+                longList.SelectedItem = item;
+            else
+                ((Selector)list).SelectedItem = item;
+        }
+
+        public static void Back() => Phone.Frame.BackKey();
+
+        public static System.Collections.Generic.IEnumerable<DependencyObject> Descendants(DependencyObject root)
+        {
+            foreach (var child in root.VisualChildren.ToList())
+            {
+                yield return child;
+                foreach (var d in Descendants(child))
+                    yield return d;
+            }
+        }
+    }
+}
