@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Threading;
@@ -35,7 +36,7 @@ namespace System.Windows.Threading
             var watch = Stopwatch.StartNew();
             while (!until())
             {
-                var left = timeout - watch.Elapsed;
+                var left = timeout == Timeout.InfiniteTimeSpan ? TimeSpan.MaxValue : timeout - watch.Elapsed;
                 if (left <= TimeSpan.Zero)
                     return false;
                 if (_queue.TryTake(out var work, left < TimeSpan.FromMilliseconds(50) ? left : TimeSpan.FromMilliseconds(50)))
@@ -132,6 +133,22 @@ namespace System.Windows
 
     public class Application
     {
+        /// <summary>The phone's web requests read their whole response before handing it on, as a buffered stream.</summary>
+        static Application()
+        {
+            WebRequest.RegisterPrefix("http://", new BufferingRequestCreator());
+        }
+
+        private sealed class BufferingRequestCreator : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri)
+            {
+                var request = WebRequest.CreateHttp(uri);
+                request.AllowReadStreamBuffering = true;
+                return request;
+            }
+        }
+
         public Application()
         {
             Current = this;
@@ -139,7 +156,19 @@ namespace System.Windows
 
         public static Application Current { get; private set; }
 
-        public UIElement RootVisual { get; set; }
+        private UIElement _rootVisual;
+
+        /// <summary>The shown tree: setting it loads it.</summary>
+        public UIElement RootVisual
+        {
+            get => _rootVisual;
+            set
+            {
+                _rootVisual = value;
+                if (value != null)
+                    FrameworkElement.Enter(value);
+            }
+        }
         public IList ApplicationLifetimeObjects { get; } = new List<object>();
         public SilverlightHost Host { get; } = new SilverlightHost();
         public ResourceDictionary Resources { get; } = new ResourceDictionary();

@@ -121,6 +121,40 @@ namespace WindowsPhone.StandIn
 
         public static void Back() => Phone.Frame.BackKey();
 
+        /// <summary>
+        /// One line of a person's input on the shown page: "tap NAME", "bar TEXT" (app-bar button or
+        /// menu item), "choose NAME INDEX", "type NAME TEXT", "enter NAME", "drag NAME DY",
+        /// "toggle NAME", "scroll NAME", "back".
+        /// </summary>
+        public static void Perform(string line)
+        {
+            var words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return;
+            object Named() => Descendants(Phone.Page).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == words[1])
+                ?? throw new ArgumentException("No element named " + words[1]);
+            switch (words[0])
+            {
+                case "tap": Tap(Named()); break;
+                case "bar":
+                    var bar = Phone.Page.ApplicationBar;
+                    Tap(bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>())
+                        .First(b => b.Text == line.Trim().Substring(4)));
+                    break;
+                case "choose":
+                    var list = (ItemsControl)Named();
+                    Choose(list, list.Items[int.Parse(words[2])]);
+                    break;
+                case "type": Type((TextBox)Named(), words.Length > 2 ? words[2] : ""); break;
+                case "enter": KeyUp((UIElement)Named(), Key.Enter); break;
+                case "drag": Drag((UIElement)Named(), 0, double.Parse(words[2])); break;
+                case "toggle": Toggle((ToggleSwitch)Named()); break;
+                case "scroll": ScrollToEnd((DependencyObject)Named()); break;
+                case "back": Back(); break;
+                default: throw new ArgumentException("Unknown input: " + line);
+            }
+        }
+
         public static System.Collections.Generic.IEnumerable<DependencyObject> Descendants(DependencyObject root)
         {
             foreach (var child in root.VisualChildren.ToList())

@@ -172,8 +172,8 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                 // makes Convert.ToInt32 throw.
                 category.AppCount = string.IsNullOrEmpty(count) ? 0 : Convert.ToInt32(count);
                 GameCategoryList.Add(category);
-                // Games and then software are all added to CategoryList, although ListType stays
-                // GAME until a command switches it.
+                // CategoryList starts with the games only, matching ListType GAME; LoadSoftware
+                // switches it to the software list.
                 CategoryList.Add(category);
             }
 
@@ -182,7 +182,6 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                 var count = IsolatedStorageSettingsHelper.GetValue(category.CategoryEnAbbr) as string;
                 category.AppCount = string.IsNullOrEmpty(count) ? 0 : Convert.ToInt32(count);
                 SoftCategoryList.Add(category);
-                CategoryList.Add(category);
             }
         }
 

@@ -153,7 +153,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                             // pages must only be requested once.
                             if (!inited)
                             {
-                                this.LoadNextPage();
+                                this.LoadData();
                                 this.LoadingNext = true;
 
                                 inited = true;
@@ -363,6 +363,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
                 this.ApplicationList.Add(item);
             }
+            this.iconLoader.AddNeedDownload(list);
 
             // Chains requests until page 3, so the first load fetches pages 1 to 3 in a row; later
             // pages need LoadNext.

@@ -15,5 +15,40 @@ namespace AlviRo.MainApp.Views.MainPage
         {
             InitializeComponent();
         }
+
+        private CategorySubViewModel ViewModel
+        {
+            get { return (CategorySubViewModel)DataContext; }
+        }
+
+        /// <summary>
+        /// The view model swaps CategoryList for the games or software list, so the list follows
+        /// the property.
+        /// </summary>
+        private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            ELB.ItemsSource = ViewModel.CategoryList;
+            ViewModel.PropertyChanged += (s, args) =>
+            {
+                if (args.PropertyName == "CategoryList")
+                    ELB.ItemsSource = ViewModel.CategoryList;
+            };
+            ViewModel.Init.Execute(null);
+        }
+
+        private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ViewModel.ListSelectionChanged.Execute(e);
+        }
+
+        private void btnSoftWare_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LoadSoftware.Execute(ELB);
+        }
+
+        private void btnGame_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LoadGame.Execute(ELB);
+        }
     }
 }

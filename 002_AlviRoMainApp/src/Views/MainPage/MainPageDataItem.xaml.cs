@@ -1,18 +1,49 @@
 using System.Windows;
 using System.Windows.Controls;
 using AlviRo.MainApp.Controls;
+using AlviRo.MainApp.ViewModel.MainPage;
 
 namespace AlviRo.MainApp.Views.MainPage
 {
     public partial class MainPageDataItem : UserControl
     {
         /// <summary>
-        /// Item template for main-page list entries; the layout and bindings live in the XAML, so
-        /// the code-behind only builds the component tree.
+        /// One main-page list; once loaded it shows and starts its view model's list.
         /// </summary>
         public MainPageDataItem()
         {
             InitializeComponent();
+        }
+
+        private MainPageDataItemViewModel ViewModel
+        {
+            get { return (MainPageDataItemViewModel)DataContext; }
+        }
+
+        private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            ELB.ItemsSource = ViewModel.ApplicationList;
+            ViewModel.Init.Execute(null);
+        }
+
+        private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ViewModel.ListSelectionChanged.Execute(e);
+        }
+
+        private void ELB_LoadNext(object sender, System.EventArgs e)
+        {
+            ViewModel.LoadNext.Execute(null);
+        }
+
+        private void btnSoftWare_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LoadSoftware.Execute(ELB);
+        }
+
+        private void btnGame_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LoadGame.Execute(ELB);
         }
     }
 }

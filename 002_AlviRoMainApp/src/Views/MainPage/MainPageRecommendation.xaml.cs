@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
+using AlviRo.MainApp.ViewModel.MainPage;
 
 namespace AlviRo.MainApp.Views.MainPage
 {
@@ -14,6 +15,19 @@ namespace AlviRo.MainApp.Views.MainPage
 		{
 			// Required to initialize variables
 			InitializeComponent();
+		}
+
+		private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+		{
+			var viewModel = (MainPageRecommendationViewModel)DataContext;
+			viewModel.RecommendationItemInit.Execute(Banner);
+			ELB.ItemsSource = viewModel.ApplicationList;
+			viewModel.Init.Execute(null);
+		}
+
+		private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			((MainPageRecommendationViewModel)DataContext).ListSelectionChanged.Execute(e);
 		}
 	}
 }

@@ -14,12 +14,21 @@ namespace AlviRo.MainApp.Views.MainPage
     using System.IO.IsolatedStorage;
 
     using AlviRo.Components;
+    using AlviRo.MainApp.ViewModel;
 
     public partial class MainPageView : PhoneApplicationPage
     {
         public MainPageView()
         {
             InitializeComponent();
+            var viewModel = ViewModelLocator.MainPageStatic;
+            DataContext = viewModel;
+            RecommendationPage.DataContext = viewModel.RecommendationDataContext;
+            ZunePage.DataContext = viewModel.ZuneDataContext;
+            LatestPage.DataContext = viewModel.LatestDataContext;
+            PopularPage.DataContext = viewModel.PopularDataContext;
+            CategoryPage.DataContext = viewModel.CategoryDataContext;
+            SubjectPage.DataContext = viewModel.SubjectDataContext;
         }
 
         private void InitPage()
