@@ -31,6 +31,7 @@ public static class AppStoreServerHost
             try { await next(); }
             catch (Exception e) { ctx.Response.StatusCode = 500; Console.WriteLine(e); }
             var r = ctx.Request;
+            store.Requests.Enqueue($"{r.Host}{r.Path}{r.QueryString}");
             Console.WriteLine($"{r.Method} {r.Host} {r.Path}{r.QueryString} {ctx.Response.StatusCode}");
         });
         app.Run(store.Handle);
@@ -65,6 +66,8 @@ public sealed class Store
 
     readonly XElement db;
 
+    /// <summary>Every request answered, as host, path and query.</summary>
+    public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new();
     /// <summary>Device reports received by UserData.aspx (their parameters as k=v&amp;…).</summary>
     public List<string> DeviceReports { get; } = new();
     /// <summary>Error messages received by ErrorMessage.aspx (decoded).</summary>

@@ -2,6 +2,7 @@
 // host's lifetime calls, and the person's input. Used by the launch example and the tests.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,18 +17,19 @@ namespace WindowsPhone.StandIn
     /// <summary>What the phone shows: navigations, message boxes, launched tasks.</summary>
     public static class Screen
     {
-        private static readonly ConcurrentDictionary<string, string> _last = new ConcurrentDictionary<string, string>();
+        private static readonly ConcurrentQueue<KeyValuePair<string, string>> _shown = new ConcurrentQueue<KeyValuePair<string, string>>();
 
         internal static void Show(string kind, string text)
         {
-            _last[kind] = text;
+            _shown.Enqueue(new KeyValuePair<string, string>(kind, text));
             Console.WriteLine(kind + ": " + text);
         }
 
-        /// <summary>The last line of a kind ("navigate", "message", "browser", "marketplace", "sms", "email"), or null.</summary>
-        public static string Last(string kind) => _last.TryGetValue(kind, out var text) ? text : null;
+        /// <summary>Every line of a kind ("navigate", "message", "browser", "marketplace", "sms", "email") shown so far.</summary>
+        public static IEnumerable<string> Shown(string kind) => _shown.Where(l => l.Key == kind).Select(l => l.Value).ToList();
 
-        public static void Forget() => _last.Clear();
+        /// <summary>The last line of a kind, or null.</summary>
+        public static string Last(string kind) => Shown(kind).LastOrDefault();
     }
 
     /// <summary>The host's part: the UI loop, the lifetime events, the shown frame.</summary>

@@ -12,8 +12,10 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using WindowsPhone.StandIn;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("AlviRo.Tests.ClosingLastOrderer", "AlviRo.Tests")]
 
 namespace AlviRo.Tests
 {
@@ -107,5 +109,14 @@ namespace AlviRo.Tests
         /// <summary>The element of the shown page with that name (in the page or any control on it).</summary>
         public static T Named<T>(string name, DependencyObject root = null) where T : FrameworkElement =>
             Device.Descendants(root ?? Phone.Page).OfType<T>().First(e => e.Name == name);
+    }
+
+    /// <summary>Runs the collection that closes the app after all others.</summary>
+    public class ClosingLastOrderer : ITestCollectionOrderer
+    {
+        public const string Closing = "Closing";
+
+        public System.Collections.Generic.IEnumerable<ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<ITestCollection> testCollections) =>
+            testCollections.OrderBy(c => c.DisplayName == Closing);
     }
 }

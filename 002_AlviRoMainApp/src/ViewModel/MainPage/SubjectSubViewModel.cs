@@ -162,6 +162,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
             {
                 Subjects.Add(subject);
             }
+            _subjectIconDownloader.AddNeedDownload(separateSubjectsToNewAndOld);
         }
 
         public void LoadNextPage()
