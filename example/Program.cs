@@ -22,7 +22,11 @@ new Thread(() =>
     while ((line = Console.ReadLine()) != null)
     {
         var input = line;
-        Phone.UiLoop.BeginInvoke(() => Device.Perform(input));
+        Phone.UiLoop.BeginInvoke(() =>
+        {
+            try { Device.Perform(input); }
+            catch (ArgumentException e) { Console.Error.WriteLine(e.Message); }
+        });
     }
     Phone.UiLoop.BeginInvoke(() => ended = true);
 }) { IsBackground = true }.Start();

@@ -162,13 +162,17 @@ namespace System.Windows
         internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e) => MouseLeftButtonDown?.Invoke(this, e);
         internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) => MouseLeftButtonUp?.Invoke(this, e);
 
-        internal void RaiseManipulation(Point translation)
+        internal void RaiseManipulationDelta(Point translation)
         {
             OnManipulationStarted(new ManipulationStartedEventArgs());
             ManipulationStarted?.Invoke(this, new ManipulationStartedEventArgs());
             var delta = new ManipulationDeltaEventArgs { CumulativeManipulation = new ManipulationDelta { Translation = translation } };
             OnManipulationDelta(delta);
             ManipulationDelta?.Invoke(this, delta);
+        }
+
+        internal void RaiseManipulationCompleted(Point translation)
+        {
             var done = new ManipulationCompletedEventArgs { TotalManipulation = new ManipulationDelta { Translation = translation } };
             OnManipulationCompleted(done);
             ManipulationCompleted?.Invoke(this, done);

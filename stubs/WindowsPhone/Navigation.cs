@@ -150,6 +150,8 @@ namespace Microsoft.Phone.Controls
             var args = new NavigationEventArgs(source, page, mode);
             Content = null;
             page.OnNavigatedTo(args);
+            if (Content != null)
+                return;                                 // the page went back while being navigated to
             Content = page;
             Navigated?.Invoke(this, args);
         }

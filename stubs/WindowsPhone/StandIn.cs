@@ -80,14 +80,25 @@ namespace WindowsPhone.StandIn
                     barItem.PerformClick();
                     return;
             }
+            Press((UIElement)target, null);
+        }
+
+        /// <summary>The finger down, maybe moving, then lifted: MouseLeftButtonUp bubbles to the parents until handled.</summary>
+        private static void Press(UIElement target, Action move)
+        {
             var args = new MouseButtonEventArgs { OriginalSource = target };
-            ((UIElement)target).RaiseMouseLeftButtonDown(args);
-            for (var e = target as UIElement; e != null && !args.Handled; e = VisualTreeHelper.GetParent(e) as UIElement)
+            target.RaiseMouseLeftButtonDown(args);
+            move?.Invoke();
+            for (var e = target; e != null && !args.Handled; e = VisualTreeHelper.GetParent(e) as UIElement)
                 e.RaiseMouseLeftButtonUp(args);
         }
 
-        /// <summary>A drag by (x, y) pixels: negative y pulls up.</summary>
-        public static void Drag(UIElement target, double x, double y) => target.RaiseManipulation(new Point(x, y));
+        /// <summary>A drag by (x, y) pixels (negative y pulls up), ending with the finger's lift.</summary>
+        public static void Drag(UIElement target, double x, double y)
+        {
+            Press(target, () => target.RaiseManipulationDelta(new Point(x, y)));
+            target.RaiseManipulationCompleted(new Point(x, y));
+        }
 
         public static void Type(TextBox box, string text)
         {
@@ -133,7 +144,11 @@ namespace WindowsPhone.StandIn
             var words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
                 return;
-            object Named() => Descendants(Phone.Page).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == words[1])
+            if (Phone.Page == null)
+                throw new ArgumentException("No page is shown yet");
+            // The person sees only the chosen item of a pivot: names there come first.
+            bool Hidden(DependencyObject e) => e != null && (e is PivotItem item && item.Parent is Pivot pivot && pivot.SelectedItem != item || Hidden(e.VisualParent));
+            object Named() => Descendants(Phone.Page).OfType<FrameworkElement>().Where(e => e.Name == words[1]).OrderBy(Hidden).FirstOrDefault()
                 ?? throw new ArgumentException("No element named " + words[1]);
             switch (words[0])
             {

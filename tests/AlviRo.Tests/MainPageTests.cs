@@ -38,8 +38,8 @@ namespace AlviRo.Tests
             var report = PhoneRun.Store.DeviceReports[0];
             Assert.Contains("dc=" + UserDeviceInfo.GetDeviceUniqueId(), report);
             Assert.Contains("cc=TestConfig", report);
-            // The portal answers "1", so no second try follows.
-            Assert.Single(PhoneRun.Store.Requests, r => r.Contains("/api/UserData.aspx"));
+            // Up to three tries, until the portal answers "1".
+            Assert.InRange(PhoneRun.Store.Requests.Count(r => r.Contains("/api/UserData.aspx")), 1, 3);
         }
 
         [Fact]

@@ -199,10 +199,11 @@ namespace AlviRo.MainApp.ViewModel.Category
         }
 
         /// <summary>
-        /// The handlers do not clear the loading flags, so they stay true after the first load.
+        /// Each handler clears its list's loading flag when its page has come.
         /// </summary>
         void recommendDownloader_OnDataDownloaded(object sender, EventArgs e)
         {
+            Recommendloading = false;
             var list = sender as System.Collections.Generic.List<ApplicationInfo>;
             if (list == null)
             {
@@ -222,6 +223,7 @@ namespace AlviRo.MainApp.ViewModel.Category
 
         void hotDownloader_OnDataDownloaded(object sender, EventArgs e)
         {
+            Hotloading = false;
             var list = sender as System.Collections.Generic.List<ApplicationInfo>;
             if (list == null)
             {
@@ -237,6 +239,7 @@ namespace AlviRo.MainApp.ViewModel.Category
 
         void latestDownloader_OnDataDownloaded(object sender, EventArgs e)
         {
+            Latestloading = false;
             var list = sender as System.Collections.Generic.List<ApplicationInfo>;
             if (list == null)
             {

@@ -27,7 +27,31 @@ namespace AlviRo.MainApp.Views.Category
             this.DataContext = dataContext;
 
             AlviRo.Components.ApplicationBarBuilder.BuildApplicationBar(this, "分类页", true, true, true, true,true);
+            LatestELB.ItemsSource = dataContext.LatestList;
+            HotELB.ItemsSource = dataContext.HotList;
+            RecommendELB.ItemsSource = dataContext.RecommendList;
         }
+
+        private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            dataContext.ListSelectionChanged.Execute(e);
+        }
+
+        private void LatestELB_LoadNext(object sender, System.EventArgs e)
+        {
+            dataContext.LoadNext.Execute("Latest");
+        }
+
+        private void HotELB_LoadNext(object sender, System.EventArgs e)
+        {
+            dataContext.LoadNext.Execute("Hot");
+        }
+
+        private void RecommendELB_LoadNext(object sender, System.EventArgs e)
+        {
+            dataContext.LoadNext.Execute("Recommend");
+        }
+
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);

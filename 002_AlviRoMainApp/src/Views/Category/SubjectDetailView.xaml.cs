@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using AlviRo.Components;
 using AlviRo.MainApp.ViewModel.Category;
 using AlviRo.Model;
@@ -23,6 +24,17 @@ namespace AlviRo.MainApp.Views.Category
             // The title and the row of flags decide which application-bar buttons this page shows.
             ApplicationBarBuilder.BuildApplicationBar(this, AppResources.AppResources.IndexTitle,
                                                        true, true, true, true, true);
+            // The download replaces AppList with the grouped apps.
+            dataContext.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "AppList")
+                    ELB.ItemsSource = dataContext.AppList;
+            };
+        }
+
+        private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            dataContext.ListSelectionChanged.Execute(e);
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
@@ -44,6 +56,10 @@ namespace AlviRo.MainApp.Views.Category
                 dataContext.SubjectTitle = subject.SubjectName;
                 dataContext.SubjectDes = subject.SubjectInfoDesc;
                 dataContext.SubjectViewCount = subject.ViewCount.ToString();
+                SubjectIcon.Source = new BitmapImage(new System.Uri(dataContext.SubjectIcon));
+                SubjectTitle.Text = dataContext.SubjectTitle;
+                SubjectViewCount.Text = dataContext.SubjectViewCount;
+                SubjectDes.Text = dataContext.SubjectDes;
                 // Called last so the download starts only after the header fields are filled.
                 dataContext.InitData();
             }

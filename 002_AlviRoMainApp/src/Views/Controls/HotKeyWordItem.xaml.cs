@@ -32,22 +32,26 @@ namespace AlviRo.MainApp.Views.Controls
         /// </summary>
         private void LayoutRoot_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // Once a drag has set the flag, only the reset inside this branch can clear it, and
-            // that branch never runs while the flag is set; after the first drag this handler
-            // never raises Click again.
+            // The lift that ends a drag raises no Click; the flag is cleared after every tap, so
+            // the next tap clicks again.
             if (!isMoved)
             {
                 if (EventHelper.EventExist(Click))
                 {
                     Click(DataContext, EventArgs.Empty);
                 }
-                isMoved = false;
             }
+            isMoved = false;
         }
 
         private void LayoutRoot_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
             isMoved = true;
+        }
+
+        private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            KeyWord.Text = DataContext.ToString();
         }
 
         #endregion

@@ -57,12 +57,29 @@ namespace AlviRo.MainApp.Views.More
                 }
 
                 this.DataContext = dataContext;
+                SoftELB.ItemsSource = dataContext.SoftList;
+                GameELB.ItemsSource = dataContext.GameList;
                 // RunInit is called after DataContext is set, so bindings attach to the same
                 // instance that loads the data.
                 dataContext.RunInit();
 
                 inited = true;
             }
+        }
+
+        private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            dataContext.ListSelectionChanged.Execute(e);
+        }
+
+        private void SoftELB_LoadNext(object sender, EventArgs e)
+        {
+            dataContext.LoadNext.Execute("soft");
+        }
+
+        private void GameELB_LoadNext(object sender, EventArgs e)
+        {
+            dataContext.LoadNext.Execute("game");
         }
     }
 }

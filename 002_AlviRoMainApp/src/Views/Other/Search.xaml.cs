@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using AlviRo.Components;
@@ -19,6 +21,40 @@ namespace AlviRo.MainApp.Views.Other
             dataContext = new SearchViewModel();
             DataContext = dataContext;
             ApplicationBarBuilder.BuildApplicationBar(this, "搜索", true, true, true, true, true);    
+            ELB.ItemsSource = dataContext.ApplicationList;
+            // A search hides the hot keywords; a tapped keyword is shown in the search bar.
+            dataContext.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "ShowSearchKey")
+                    HotContainer.Visibility = dataContext.ShowSearchKey;
+                if (e.PropertyName == "KeyWords")
+                    SearchBar.KeyWord = dataContext.KeyWords;
+            };
+        }
+
+        private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            dataContext.Init.Execute(HotKeyWords);
+        }
+
+        private void SearchBar_Search(object sender, EventArgs e)
+        {
+            dataContext.Search.Execute(SearchBar);
+        }
+
+        private void SearchBar_KeyWordsCleared(object sender, EventArgs e)
+        {
+            dataContext.CancleSearch.Execute(SearchBar);
+        }
+
+        private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            dataContext.ListSelectionChanged.Execute(e);
+        }
+
+        private void ELB_LoadNext(object sender, EventArgs e)
+        {
+            dataContext.LoadNext.Execute(null);
         }
     }
 }
