@@ -81,15 +81,15 @@ namespace AlviRo.Components
                     ReplyContent = c.Element("ReplyContent").Value,
                     ReplyTime = c.Element("ReplyTime").Value
                 }).ToList();
-                // The flag is true only when this page came back empty, so ExistNextPage reports
-                // true after an empty page and false after a page with comments.
+                // A page that held comments may be followed by another; an empty page ends the
+                // list, so ExistNextPage reports false after it.
                 if (result.Count == 0)
                 {
-                    isNextPageExist = true;
+                    isNextPageExist = false;
                 }
                 else
                 {
-                    isNextPageExist = false;
+                    isNextPageExist = true;
                 }
 
                 if (EventHelper.EventExist(OnCompleted))
