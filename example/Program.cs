@@ -24,7 +24,7 @@ new Thread(() =>
         var input = line;
         Phone.UiLoop.BeginInvoke(() =>
         {
-            try { Device.Perform(input); }
+            try { if (!Phone.Closed) Device.Perform(input); }
             catch (ArgumentException e) { Console.Error.WriteLine(e.Message); }
         });
     }

@@ -44,7 +44,7 @@ namespace AlviRo.Components
             // "abc".
             Regex re = new Regex("appid=([^&=]*)?", RegexOptions.IgnoreCase);
             Match ma = re.Match(url);
-            if (ma.Groups.Count < 2)
+            if (!ma.Success)
             {
                 MessageBox.Show("没有取得zune下载地址信息");
                 return;

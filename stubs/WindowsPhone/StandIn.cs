@@ -68,6 +68,8 @@ namespace WindowsPhone.StandIn
         /// <summary>A tap: buttons, menu items and app-bar buttons click; other elements get MouseLeftButtonUp, bubbling until handled.</summary>
         public static void Tap(object target)
         {
+            if (target is Control { IsEnabled: false })
+                return;
             switch (target)
             {
                 case ButtonBase button:
@@ -135,9 +137,22 @@ namespace WindowsPhone.StandIn
         public static void Back() => Phone.Frame.BackKey();
 
         /// <summary>
+        /// A tap-and-hold on an item of a list opens the item's context menu and returns it. Items
+        /// have no templates here, so the list's own menu (ContextMenuService) stands for the one
+        /// each item's template carried, with the held item as its DataContext.
+        /// </summary>
+        public static ContextMenu Hold(FrameworkElement list, object item)
+        {
+            var menu = ContextMenuService.GetContextMenu(list);
+            menu.DataContext = item;
+            menu.IsOpen = true;
+            return menu;
+        }
+
+        /// <summary>
         /// One line of a person's input on the shown page: "tap NAME", "bar TEXT" (app-bar button or
         /// menu item), "choose NAME INDEX", "type NAME TEXT", "enter NAME", "drag NAME DY",
-        /// "toggle NAME", "scroll NAME", "back".
+        /// "toggle NAME", "scroll NAME", "hold NAME INDEX ENTRY" (an entry of a held item's menu), "back".
         /// </summary>
         public static void Perform(string line)
         {
@@ -167,6 +182,11 @@ namespace WindowsPhone.StandIn
                 case "drag": Drag((UIElement)Named(), 0, double.Parse(words[2])); break;
                 case "toggle": Toggle((ToggleSwitch)Named()); break;
                 case "scroll": ScrollToEnd((DependencyObject)Named()); break;
+                case "hold":
+                    var held = (ItemsControl)Named();
+                    var at = words[2].Split(' ');
+                    Tap(Hold(held, held.Items[int.Parse(at[0])]).Items[int.Parse(at[1])]);
+                    break;
                 case "back": Back(); break;
                 default: throw new ArgumentException("Unknown input: " + line);
             }

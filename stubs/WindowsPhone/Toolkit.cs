@@ -112,9 +112,23 @@ namespace Microsoft.Phone.Controls
         public double ItemHeight { get; set; }
     }
 
+    /// <summary>Opening it raises Opened.</summary>
     public class ContextMenu : ItemsControl
     {
-        public bool IsOpen { get; set; }
+        private bool _isOpen;
+
+        public bool IsOpen
+        {
+            get => _isOpen;
+            set
+            {
+                _isOpen = value;
+                if (value)
+                    Opened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            }
+        }
+
+        public event RoutedEventHandler Opened;
     }
 
     public static class ContextMenuService

@@ -291,6 +291,10 @@ namespace AlviRo.Tests
 
             Assert.Equal(new[] { "a%20b-_.~%2F%C3%A9", "" }, new[] { "a b-_.~/é", null }.Select(ExceptionHelper.UrlEncode));
 
+            // A marketplace address without an app id shows a message instead of an empty marketplace page.
+            ApplicationDownloadHandler.ProcessZuneDownload("");
+            Assert.Equal("没有取得zune下载地址信息", Screen.Last("message"));
+
             var bv = new BoolToVisiableConverter();
             Assert.Equal(new object[] { Visibility.Visible, Visibility.Collapsed, true, false }, new[] { bv.Convert(true, null, null, null),
                 bv.Convert(false, null, null, null), bv.ConvertBack(Visibility.Visible, null, null, null), bv.ConvertBack(Visibility.Collapsed, null, null, null) });

@@ -446,6 +446,10 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
             {
                 commentDownloader.Page++;
             }
+            else
+            {
+                commentDownloader.Page = 1;
+            }
             commentDownloader.DownloadCommentListAsync();
         }
 

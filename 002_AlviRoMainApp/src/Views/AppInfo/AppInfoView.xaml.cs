@@ -82,6 +82,9 @@ namespace AlviRo.MainApp.Views.AppInfo
                 GoZuneDownload.IsEnabled = false;
             }
             LoadingMask.Visibility = System.Windows.Visibility.Collapsed;
+            AppName.Text = dataContext.AppName;
+            AppDescription.Text = dataContext.AppDescription;
+            DownloadList.ItemsSource = dataContext.Versions;
             foreach (AppVersion item in dataContext.Versions)
             {
                 AppDownloadListItem ad = new AppDownloadListItem();
@@ -242,6 +245,13 @@ namespace AlviRo.MainApp.Views.AppInfo
                 var versionAddress = e.AddedItems[0] as VersionAddress;
                 (sender as ListBox).SelectedItem = null;
                 string url = versionAddress.DownloadUrl;
+                if (url.Contains("115.com"))
+                {
+                    oneFive = new OneFive();
+                    oneFive.Success += new EventHandler(oneFive_Success);
+                    oneFive.Process(url);
+                    return;
+                }
                 ApplicationDownloadHandler.ProcessDownload(versionAddress.DownloadUrl,true);
             }
         }

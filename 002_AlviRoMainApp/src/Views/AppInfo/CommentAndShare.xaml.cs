@@ -60,7 +60,12 @@ namespace AlviRo.MainApp.Views.AppInfo
 
         private void BlogShare_Click(object sender, RoutedEventArgs e)
         {
-
+            // The share page of the microblog the button names, with the text and link of the SMS share.
+            string link = string.Format("http://app-portal.example/app/{0}/{1}_{2}.html", categoryEnName, appId, AppEnName);
+            string sharePage = sender == SinaBlogShare ? "http://service.weibo.com/share/share.php?title={0}&url={1}" : "http://v.t.qq.com/share/share.php?title={0}&url={1}";
+            WebBrowserTask blogShareTask = new WebBrowserTask();
+            blogShareTask.URL = string.Format(sharePage, ExceptionHelper.UrlEncode("我发现了一个好玩的应用，你也来试试吧:"), ExceptionHelper.UrlEncode(link));
+            blogShareTask.Show();
         }
 
         private void SMSShare_Click(object sender, RoutedEventArgs e)

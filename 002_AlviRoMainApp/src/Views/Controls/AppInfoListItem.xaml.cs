@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using AlviRo.MainApp.ViewModel.MainPage;
 using AlviRo.Model;
+using AlviRo.MainApp.ViewModel;
 using AlviRo.MainApp.ViewModel.AppInfo;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -16,6 +17,33 @@ namespace AlviRo.MainApp.Views.Controls
         public AppInfoListItem()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Gives a list of apps this item's menu, opened by holding one of its apps: the held app is
+        /// the item's data.
+        /// </summary>
+        public static void JoinMenu(FrameworkElement list)
+        {
+            var item = new AppInfoListItem();
+            item.sectionContextMenu.Opened += (s, e) => item.DataContext = item.sectionContextMenu.DataContext;
+            ContextMenuService.SetContextMenu(list, item.sectionContextMenu);
+        }
+
+        /// <summary>
+        /// Gives a list of apps a menu, opened by holding one of its apps, whose entries (marketplace
+        /// download, free download, comment/share, detail) run the list's commands on the held app.
+        /// </summary>
+        public static void JoinMenu(FrameworkElement list, ApplicationListContextMenu commands)
+        {
+            var menu = new ContextMenu();
+            foreach (var command in new[] { commands.ZuneDownload, commands.FreeDownload, commands.CommentShare, commands.Detail })
+            {
+                var entry = new MenuItem();
+                entry.Click += (s, e) => command.Execute(entry.DataContext);
+                menu.Items.Add(entry);
+            }
+            ContextMenuService.SetContextMenu(list, menu);
         }
 
         private void ZuneDownload_Click(object sender, RoutedEventArgs e)

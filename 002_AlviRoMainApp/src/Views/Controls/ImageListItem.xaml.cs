@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
 
 namespace AlviRo.MainApp.Views.Controls
 {
@@ -19,6 +20,14 @@ namespace AlviRo.MainApp.Views.Controls
         public ImageSource GetImage()
         {
             return Img.Source;
+        }
+
+        /// <summary>
+        /// Shows the picture at the address the item was given.
+        /// </summary>
+        private void Img_Loaded(object sender, RoutedEventArgs e)
+        {
+            Img.Source = new BitmapImage(new System.Uri((string)DataContext));
         }
     }
 }

@@ -23,6 +23,7 @@ namespace AlviRo.MainApp.Views.MainPage
         private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
         {
             ELB.ItemsSource = ViewModel.ApplicationList;
+            Controls.AppInfoListItem.JoinMenu(ELB, ViewModel.AppListContextMenu);
             ViewModel.Init.Execute(null);
         }
 

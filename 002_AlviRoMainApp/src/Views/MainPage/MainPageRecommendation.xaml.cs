@@ -22,6 +22,7 @@ namespace AlviRo.MainApp.Views.MainPage
 			var viewModel = (MainPageRecommendationViewModel)DataContext;
 			viewModel.RecommendationItemInit.Execute(Banner);
 			ELB.ItemsSource = viewModel.ApplicationList;
+			Controls.AppInfoListItem.JoinMenu(ELB);
 			viewModel.Init.Execute(null);
 		}
 
