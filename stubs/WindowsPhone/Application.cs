@@ -18,20 +18,14 @@ namespace System.Windows.Threading
     public class Dispatcher
     {
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
-        private Thread _thread;
 
         internal Dispatcher() { }
 
-        public bool CheckAccess() => _thread == null || _thread == Thread.CurrentThread;
-
         public void BeginInvoke(Action a) => _queue.Add(a);
-
-        public void BeginInvoke(Delegate d, params object[] args) => _queue.Add(() => d.DynamicInvoke(args));
 
         /// <summary>Makes the calling thread the UI thread and runs queued work until the condition holds or the time is up.</summary>
         public bool Run(Func<bool> until, TimeSpan timeout)
         {
-            _thread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
             var watch = Stopwatch.StartNew();
             while (!until())
@@ -78,28 +72,7 @@ namespace System.Windows.Threading
         private readonly Dispatcher _dispatcher;
         public DispatcherSynchronizationContext(Dispatcher dispatcher) { _dispatcher = dispatcher; }
         public override void Post(SendOrPostCallback d, object state) => _dispatcher.BeginInvoke(() => d(state));
-        public override void Send(SendOrPostCallback d, object state) => d(state);
         public override SynchronizationContext CreateCopy() => this;
-    }
-
-    public class DispatcherTimer
-    {
-        private Timer _timer;
-        public TimeSpan Interval { get; set; }
-        public event EventHandler Tick;
-
-        public void Start()
-        {
-            Stop();
-            _timer = new Timer(_ => Deployment.Current.Dispatcher.BeginInvoke(() => { if (_timer != null) Tick?.Invoke(this, EventArgs.Empty); }),
-                null, Interval, Interval);
-        }
-
-        public void Stop()
-        {
-            _timer?.Dispose();
-            _timer = null;
-        }
     }
 }
 
@@ -123,7 +96,6 @@ namespace System.Windows
     {
         /// <summary>The phone's screen width in portrait.</summary>
         public double ActualWidth => 480;
-        public double ActualHeight => 800;
     }
 
     public class SilverlightHost
@@ -171,7 +143,6 @@ namespace System.Windows
         }
         public IList ApplicationLifetimeObjects { get; } = new List<object>();
         public SilverlightHost Host { get; } = new SilverlightHost();
-        public ResourceDictionary Resources { get; } = new ResourceDictionary();
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
         public event EventHandler Exit;
@@ -190,9 +161,9 @@ namespace System.Windows
         internal void RaiseExit() => Exit?.Invoke(this, EventArgs.Empty);
     }
 
-    public enum MessageBoxButton { OK, OKCancel }
+    public enum MessageBoxButton { OKCancel = 1 }
 
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { OK = 1, Cancel = 2 }
 
     public static class MessageBox
     {

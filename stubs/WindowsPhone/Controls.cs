@@ -14,9 +14,6 @@ namespace System.Windows.Controls
     public class Control : FrameworkElement
     {
         public bool IsEnabled { get; set; } = true;
-        public Brush Foreground { get; set; }
-        public Brush Background { get; set; }
-        public double FontSize { get; set; }
 
         public bool Focus()
         {
@@ -36,14 +33,10 @@ namespace System.Windows.Controls
             set
             {
                 Orphan(_content);
-                var old = _content;
                 _content = value;
                 Adopt(value);
-                OnContentChanged(old, value);
             }
         }
-
-        protected virtual void OnContentChanged(object oldContent, object newContent) { }
 
         internal override IEnumerable<DependencyObject> VisualChildren =>
             _content is DependencyObject d ? new[] { d } : Enumerable.Empty<DependencyObject>();
@@ -68,16 +61,10 @@ namespace System.Windows.Controls
     {
     }
 
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-    }
-
     [ContentProperty("Children")]
     public class Panel : FrameworkElement
     {
         private ChildCollection<UIElement> _children;
-        public Brush Background { get; set; }
 
         public ChildCollection<UIElement> Children => _children ?? (_children = new ChildCollection<UIElement>(this));
 
@@ -86,57 +73,23 @@ namespace System.Windows.Controls
 
     public class Grid : Panel
     {
-        public static void SetRow(UIElement element, int value) { }
-        public static void SetColumn(UIElement element, int value) { }
     }
 
     public enum Orientation { Vertical, Horizontal }
 
     public class StackPanel : Panel
     {
-        public Orientation Orientation { get; set; }
     }
 
     public class Canvas : Panel
     {
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
-
-        public static void SetLeft(UIElement element, double length) => element.SetValue(LeftProperty, length);
-        public static void SetTop(UIElement element, double length) => element.SetValue(TopProperty, length);
     }
 
-    [ContentProperty("Child")]
-    public class Border : FrameworkElement
-    {
-        private UIElement _child;
-        public Brush Background { get; set; }
-
-        public UIElement Child
-        {
-            get => _child;
-            set { Orphan(_child); _child = value; Adopt(value); }
-        }
-
-        internal override IEnumerable<DependencyObject> VisualChildren =>
-            _child != null ? new DependencyObject[] { _child } : Enumerable.Empty<DependencyObject>();
-    }
-
-    [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; } = "";
-        public Brush Foreground { get; set; }
-        public TextWrapping TextWrapping { get; set; }
     }
-
-    public enum TextWrapping { NoWrap, Wrap }
-
-    public class TextChangedEventArgs : RoutedEventArgs
-    {
-    }
-
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
 
     public class TextBox : Control
     {
@@ -145,16 +98,8 @@ namespace System.Windows.Controls
         public string Text
         {
             get => _text;
-            set
-            {
-                if (_text == (value ?? ""))
-                    return;
-                _text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs { OriginalSource = this });
-            }
+            set => _text = value ?? "";
         }
-
-        public event TextChangedEventHandler TextChanged;
     }
 
     public class Image : FrameworkElement
@@ -162,10 +107,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(ImageSource), typeof(Image), null);
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public Stretch Stretch { get; set; }
     }
-
-    public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
 
     public class ScrollViewer : ContentControl
     {
@@ -180,9 +122,6 @@ namespace System.Windows.Controls
 
         public double VerticalOffset => _vertical.Value;
         public double ScrollableHeight => _vertical.Maximum;
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-
-        public void ScrollToVerticalOffset(double offset) => _vertical.Value = offset;
 
         internal override IEnumerable<DependencyObject> VisualChildren =>
             new DependencyObject[] { _vertical, _horizontal }.Concat(base.VisualChildren);
@@ -190,14 +129,12 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
+        public SelectionChangedEventArgs(IList addedItems)
         {
-            RemovedItems = removedItems;
             AddedItems = addedItems;
         }
 
         public IList AddedItems { get; }
-        public IList RemovedItems { get; }
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -226,8 +163,6 @@ namespace System.Windows.Controls
                 return _items;
             }
         }
-
-        public DataTemplate ItemTemplate { get; set; }
 
         /// <summary>The items shown: the source's items, followed as it changes.</summary>
         public IEnumerable ItemsSource
@@ -276,15 +211,6 @@ namespace System.Windows.Controls
 
     public class ProgressBar : RangeBase
     {
-        public bool IsIndeterminate { get; set; }
-    }
-
-    public class ListBoxItem : ContentControl
-    {
-    }
-
-    public class DataTemplate
-    {
     }
 
     public class Page : UserControl
@@ -299,8 +225,6 @@ namespace System.Windows.Controls
     public class Frame : ContentControl
     {
     }
-
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
 }
 
 namespace System.Windows.Controls.Primitives
@@ -309,23 +233,7 @@ namespace System.Windows.Controls.Primitives
     {
         public event RoutedEventHandler Click;
 
-        protected virtual void OnClick() => Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-
-        internal void PerformClick() => OnClick();
-    }
-
-    public class ToggleButton : ButtonBase
-    {
-        public bool? IsChecked { get; set; } = false;
-
-        public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
-
-        internal void Toggle()
-        {
-            IsChecked = IsChecked != true;
-            (IsChecked == true ? Checked : Unchecked)?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-        }
+        internal void PerformClick() => Click?.Invoke(this, new RoutedEventArgs());
     }
 
     public class RangeBase : Control
@@ -338,10 +246,10 @@ namespace System.Windows.Controls.Primitives
 
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
 
-        internal override void OnPropertyChanged(DependencyProperty dp, object oldValue, object newValue)
+        internal override void OnPropertyChanged(DependencyProperty dp)
         {
             if (dp == ValueProperty)
-                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>((double)oldValue, (double)newValue) { OriginalSource = this });
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>());
         }
     }
 
@@ -361,10 +269,8 @@ namespace System.Windows.Controls.Primitives
             {
                 if (Equals(_selectedItem, value))
                     return;
-                var old = _selectedItem;
                 _selectedItem = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    old == null ? new object[0] : new[] { old }, value == null ? new object[0] : new[] { value }) { OriginalSource = this });
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(value == null ? new object[0] : new[] { value }));
             }
         }
 

@@ -30,43 +30,36 @@ namespace System.Windows
     {
         public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
         public PropertyMetadata(PropertyChangedCallback callback) { Callback = callback; }
-        public PropertyMetadata(object defaultValue, PropertyChangedCallback callback) { DefaultValue = defaultValue; Callback = callback; }
         public object DefaultValue { get; }
         public PropertyChangedCallback Callback { get; }
     }
 
     public sealed class DependencyProperty
     {
-        private DependencyProperty(string name, Type type, PropertyMetadata metadata)
+        private DependencyProperty(Type type, PropertyMetadata metadata)
         {
-            Name = name;
             PropertyType = type;
             Metadata = metadata ?? new PropertyMetadata(null);
         }
 
-        internal string Name { get; }
         internal Type PropertyType { get; }
         internal PropertyMetadata Metadata { get; }
 
         internal object DefaultValue => Metadata.DefaultValue ?? (PropertyType.IsValueType ? Activator.CreateInstance(PropertyType) : null);
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata) =>
-            new DependencyProperty(name, propertyType, typeMetadata);
+            new DependencyProperty(propertyType, typeMetadata);
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata) =>
-            new DependencyProperty(name, propertyType, defaultMetadata);
+            new DependencyProperty(propertyType, defaultMetadata);
     }
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object newValue)
         {
-            Property = property;
-            OldValue = oldValue;
             NewValue = newValue;
         }
-        public DependencyProperty Property { get; }
-        public object OldValue { get; }
         public object NewValue { get; }
     }
 
@@ -76,8 +69,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher => Deployment.Current.Dispatcher;
 
-        public bool CheckAccess() => Dispatcher.CheckAccess();
-
         public object GetValue(DependencyProperty dp) => _values.TryGetValue(dp, out var v) ? v : dp.DefaultValue;
 
         public void SetValue(DependencyProperty dp, object value)
@@ -86,14 +77,12 @@ namespace System.Windows
             _values[dp] = value;
             if (!Equals(old, value))
             {
-                dp.Metadata.Callback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
-                OnPropertyChanged(dp, old, value);
+                dp.Metadata.Callback?.Invoke(this, new DependencyPropertyChangedEventArgs(value));
+                OnPropertyChanged(dp);
             }
         }
 
-        public void ClearValue(DependencyProperty dp) => _values.Remove(dp);
-
-        internal virtual void OnPropertyChanged(DependencyProperty dp, object oldValue, object newValue) { }
+        internal virtual void OnPropertyChanged(DependencyProperty dp) { }
 
         /// <summary>The visual children, as the element's template would give them on the phone.</summary>
         internal virtual IEnumerable<DependencyObject> VisualChildren => Enumerable.Empty<DependencyObject>();
@@ -105,12 +94,7 @@ namespace System.Windows
 
     public struct Thickness
     {
-        public Thickness(double uniform) : this(uniform, uniform, uniform, uniform) { }
-        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double Left { get; set; }
-        public double Top { get; set; }
-        public double Right { get; set; }
-        public double Bottom { get; set; }
+        public Thickness(double left, double top, double right, double bottom) { }
     }
 
     public struct Point
@@ -122,16 +106,12 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue) { OldValue = oldValue; NewValue = newValue; }
-        public T OldValue { get; }
-        public T NewValue { get; }
     }
 
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
@@ -144,32 +124,19 @@ namespace System.Windows
         public Visibility Visibility { get => (Visibility)GetValue(VisibilityProperty); set => SetValue(VisibilityProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Transform RenderTransform { get; set; }
-        public bool IsHitTestVisible { get; set; } = true;
 
-        public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
-        public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
         public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
         public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
         public event KeyEventHandler KeyUp;
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
 
-        protected virtual void OnManipulationStarted(ManipulationStartedEventArgs e) { }
-        protected virtual void OnManipulationDelta(ManipulationDeltaEventArgs e) { }
         protected virtual void OnManipulationCompleted(ManipulationCompletedEventArgs e) { }
 
-        internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e) => MouseLeftButtonDown?.Invoke(this, e);
         internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) => MouseLeftButtonUp?.Invoke(this, e);
 
-        internal void RaiseManipulationDelta(Point translation)
-        {
-            OnManipulationStarted(new ManipulationStartedEventArgs());
-            ManipulationStarted?.Invoke(this, new ManipulationStartedEventArgs());
-            var delta = new ManipulationDeltaEventArgs { CumulativeManipulation = new ManipulationDelta { Translation = translation } };
-            OnManipulationDelta(delta);
-            ManipulationDelta?.Invoke(this, delta);
-        }
+        internal void RaiseManipulationDelta() => ManipulationDelta?.Invoke(this, new ManipulationDeltaEventArgs());
 
         internal void RaiseManipulationCompleted(Point translation)
         {
@@ -179,8 +146,8 @@ namespace System.Windows
         }
 
         internal void RaiseKeyUp(KeyEventArgs e) => KeyUp?.Invoke(this, e);
-        internal void RaiseGotFocus() => GotFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-        internal void RaiseLostFocus() => LostFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+        internal void RaiseGotFocus() => GotFocus?.Invoke(this, new RoutedEventArgs());
+        internal void RaiseLostFocus() => LostFocus?.Invoke(this, new RoutedEventArgs());
     }
 
     public class ResourceDictionary : Dictionary<object, object>
@@ -194,14 +161,9 @@ namespace System.Windows
         private ResourceDictionary _resources;
 
         public string Name { get; set; }
-        public object Tag { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
-        public double ActualWidth => double.IsNaN(Width) ? 0 : Width;
-        public double ActualHeight => double.IsNaN(Height) ? 0 : Height;
         public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
         public ResourceDictionary Resources => _resources ?? (_resources = new ResourceDictionary());
 
         /// <summary>Inherited down the tree unless set on the element itself.</summary>
@@ -227,7 +189,6 @@ namespace System.Windows
         public bool IsLoaded { get; private set; }
 
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
         public event EventHandler LayoutUpdated;
 
         public virtual void OnApplyTemplate() { }
@@ -255,7 +216,7 @@ namespace System.Windows
                     return;
                 fe.IsLoaded = true;
                 fe.OnApplyTemplate();
-                fe.Loaded?.Invoke(fe, new RoutedEventArgs { OriginalSource = fe });
+                fe.Loaded?.Invoke(fe, new RoutedEventArgs());
             }
             foreach (var child in element.VisualChildren.ToList())
                 Enter(child);
@@ -268,7 +229,6 @@ namespace System.Windows
                 if (!fe.IsLoaded)
                     return;
                 fe.IsLoaded = false;
-                fe.Unloaded?.Invoke(fe, new RoutedEventArgs { OriginalSource = fe });
             }
             foreach (var child in element.VisualChildren.ToList())
                 Leave(child);
@@ -294,9 +254,6 @@ namespace System.Windows
             }
         }
     }
-
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
 
     /// <summary>A collection whose items become the owner's children.</summary>
     public class ChildCollection<T> : ObservableCollection<T>

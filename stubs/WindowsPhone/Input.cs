@@ -2,12 +2,11 @@
 // Written from the project's callers.
 namespace System.Windows.Input
 {
-    public enum Key { None = 0, Enter = 3, Back = 2 }
+    public enum Key { Enter = 3 }
 
     public class MouseButtonEventArgs : RoutedEventArgs
     {
         public bool Handled { get; set; }
-        public Point GetPosition(UIElement relativeTo) => new Point();
     }
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
@@ -15,7 +14,6 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs
     {
         public Key Key { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
@@ -23,24 +21,14 @@ namespace System.Windows.Input
     public class ManipulationDelta
     {
         public Point Translation { get; internal set; }
-        public Point Scale { get; internal set; }
-    }
-
-    public class ManipulationStartedEventArgs : RoutedEventArgs
-    {
-        public bool Handled { get; set; }
     }
 
     public class ManipulationDeltaEventArgs : RoutedEventArgs
     {
-        public ManipulationDelta CumulativeManipulation { get; internal set; }
-        public ManipulationDelta DeltaManipulation => CumulativeManipulation;
-        public bool Handled { get; set; }
     }
 
     public class ManipulationCompletedEventArgs : RoutedEventArgs
     {
         public ManipulationDelta TotalManipulation { get; internal set; }
-        public bool Handled { get; set; }
     }
 }

@@ -23,15 +23,13 @@ namespace System.Windows.Media
 {
     public struct Color
     {
-        public byte A, R, G, B;
-        public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color { A = a, R = r, G = g, B = b };
+        public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color();
     }
 
     public static class Colors
     {
         public static Color White => Color.FromArgb(255, 255, 255, 255);
         public static Color Orange => Color.FromArgb(255, 255, 165, 0);
-        public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
     }
 
     public class Brush : DependencyObject
@@ -40,8 +38,6 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush() { }
-        public SolidColorBrush(Color color) { Color = color; }
         public Color Color { get; set; }
     }
 
@@ -52,12 +48,8 @@ namespace System.Windows.Media
     public class CompositeTransform : Transform
     {
         public double Rotation { get; set; }
-        public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
         public double ScaleX { get; set; } = 1;
         public double ScaleY { get; set; } = 1;
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
     }
 
     public class ImageSource : DependencyObject
@@ -67,8 +59,6 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
-
     public class BitmapSource : ImageSource
     {
         public int PixelWidth { get; protected set; }
@@ -85,22 +75,12 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public Exception ErrorException { get; internal set; }
-    }
-
     public class BitmapImage : BitmapSource
     {
         private Uri _uriSource;
 
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-
-        public BitmapCreateOptions CreateOptions { get; set; }
-
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
 
         /// <summary>An absolute http address is downloaded on the UI loop, then gives its pixel size.</summary>
         public Uri UriSource
@@ -117,17 +97,13 @@ namespace System.Windows.Media.Imaging
                     client.OpenReadCompleted += (s, e) =>
                     {
                         if (e.Error != null)
-                        {
-                            ImageFailed?.Invoke(this, new ExceptionRoutedEventArgs { ErrorException = e.Error });
                             return;
-                        }
                         using (var buffer = new MemoryStream())
                         {
                             e.Result.CopyTo(buffer);
                             buffer.Position = 0;
                             SetSource(buffer);
                         }
-                        ImageOpened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
                     };
                     client.OpenReadAsync(value);
                 });
@@ -141,7 +117,6 @@ namespace System.Windows.Shapes
     public class Shape : FrameworkElement
     {
         public Media.Brush Fill { get; set; }
-        public Media.Brush Stroke { get; set; }
         public double StrokeThickness { get; set; }
     }
 
@@ -155,10 +130,9 @@ namespace System.Windows.Media.Animation
     public class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
-        public TimeSpan? BeginTime { get; set; }
         public event EventHandler Completed;
 
-        internal TimeSpan Length => (BeginTime ?? TimeSpan.Zero) + (Duration.HasTimeSpan ? Duration.TimeSpan : TimeSpan.Zero);
+        internal TimeSpan Length => Duration.HasTimeSpan ? Duration.TimeSpan : TimeSpan.Zero;
 
         internal void RaiseCompleted() => Completed?.Invoke(this, EventArgs.Empty);
     }
@@ -177,7 +151,6 @@ namespace System.Windows.Media.Animation
 
         public List<Timeline> Children { get; } = new List<Timeline>();
 
-        public static void SetTargetName(Timeline element, string name) { }
         public static void SetTargetProperty(Timeline element, PropertyPath path) { }
         public static void SetTarget(Timeline timeline, DependencyObject target) { }
 
@@ -208,8 +181,7 @@ namespace System.Windows
 {
     public class PropertyPath
     {
-        public PropertyPath(string path) { Path = path; }
-        public string Path { get; }
+        public PropertyPath(string path) { }
     }
 }
 
@@ -226,20 +198,12 @@ namespace System.Windows.Documents
     public class Inline : DependencyObject
     {
     }
-
-    public class Run : Inline
-    {
-        public string Text { get; set; }
-    }
 }
 
 namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
-        public Stream Stream { get; }
-        public string ContentType { get; }
     }
 }
 

@@ -12,22 +12,17 @@ using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
+    public enum NavigationMode { New, Back }
 
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(Uri uri, object content, NavigationMode mode) { Uri = uri; Content = content; NavigationMode = mode; }
-        public Uri Uri { get; }
-        public object Content { get; }
-        public NavigationMode NavigationMode { get; }
+        internal NavigationEventArgs() { }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Exception Exception { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
@@ -51,7 +46,6 @@ namespace System.Windows.Navigation
 
         public bool CanGoBack => _frame.CanGoBack;
         public IEnumerable<JournalEntry> BackStack => _frame.BackStack;
-        public Uri CurrentSource => _frame.CurrentSource;
         public bool Navigate(Uri source) => _frame.Navigate(source);
         public void GoBack() => _frame.GoBack();
         public JournalEntry RemoveBackEntry() => _frame.RemoveBackEntry();
@@ -60,34 +54,11 @@ namespace System.Windows.Navigation
 
 namespace Microsoft.Phone.Controls
 {
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
-
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
-
-    public class OrientationChangedEventArgs : EventArgs
-    {
-        public OrientationChangedEventArgs(PageOrientation orientation) { Orientation = orientation; }
-        public PageOrientation Orientation { get; }
-    }
-
     public class PhoneApplicationPage : Page
     {
         public IApplicationBar ApplicationBar { get; set; }
-        public PageOrientation Orientation { get; set; } = PageOrientation.Portrait;
-        public SupportedPageOrientation SupportedOrientations { get; set; }
-        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
-
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
 
         protected internal virtual void OnBackKeyPress(CancelEventArgs e) { }
-
-        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e) => OrientationChanged?.Invoke(this, e);
-
-        internal void ChangeOrientation(PageOrientation orientation)
-        {
-            Orientation = orientation;
-            OnOrientationChanged(new OrientationChangedEventArgs(orientation));
-        }
     }
 
     /// <summary>
@@ -139,7 +110,7 @@ namespace Microsoft.Phone.Controls
             var old = Content as Page;
             if (old != null)
             {
-                old.OnNavigatedFrom(new NavigationEventArgs(source, page, mode));
+                old.OnNavigatedFrom(new NavigationEventArgs());
                 if (mode == NavigationMode.New)
                     _backStack.Add(new JournalEntry(CurrentSource, old));
             }
@@ -147,7 +118,7 @@ namespace Microsoft.Phone.Controls
             page.NavigationService = new NavigationService(this);
             page.NavigationContext.QueryString = ParseQuery(source);
             WindowsPhone.StandIn.Screen.Show("navigate", source.OriginalString);
-            var args = new NavigationEventArgs(source, page, mode);
+            var args = new NavigationEventArgs();
             Content = null;
             page.OnNavigatedTo(args);
             if (Content != null)

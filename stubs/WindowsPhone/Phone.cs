@@ -9,7 +9,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
-using System.Windows;
 using System.Windows.Markup;
 using WindowsPhone.StandIn;
 
@@ -17,33 +16,20 @@ namespace Microsoft.Phone.Shell
 {
     public interface IApplicationBar
     {
-        bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
         IList Buttons { get; }
         IList MenuItems { get; }
-    }
-
-    public interface IApplicationBarMenuItem
-    {
-        string Text { get; set; }
-        bool IsEnabled { get; set; }
-        event EventHandler Click;
     }
 
     [ContentProperty("Buttons")]
     public class ApplicationBar : IApplicationBar
     {
-        public bool IsVisible { get; set; } = true;
-        public bool IsMenuEnabled { get; set; } = true;
-        public double Opacity { get; set; } = 1;
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();
     }
 
-    public class ApplicationBarMenuItem : IApplicationBarMenuItem
+    public class ApplicationBarMenuItem
     {
         public string Text { get; set; }
-        public bool IsEnabled { get; set; } = true;
         public event EventHandler Click;
 
         internal void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
@@ -54,24 +40,14 @@ namespace Microsoft.Phone.Shell
         public Uri IconUri { get; set; }
     }
 
-    public static class SystemTray
-    {
-        public static void SetIsVisible(DependencyObject element, bool isVisible) { }
-    }
-
     public sealed class LaunchingEventArgs : EventArgs { }
     public sealed class ClosingEventArgs : EventArgs { }
-    public sealed class ActivatedEventArgs : EventArgs { public bool IsApplicationInstancePreserved { get; internal set; } }
+    public sealed class ActivatedEventArgs : EventArgs { }
     public sealed class DeactivatedEventArgs : EventArgs { }
 
     /// <summary>Raises the app's lifetime events when the host says so.</summary>
     public class PhoneApplicationService
     {
-        public PhoneApplicationService() { Current = this; }
-
-        public static PhoneApplicationService Current { get; private set; }
-        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
-
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ClosingEventArgs> Closing;
         public event EventHandler<ActivatedEventArgs> Activated;
@@ -87,11 +63,10 @@ namespace Microsoft.Phone.Tasks
     public class WebBrowserTask
     {
         public string URL { get; set; }
-        public Uri Uri { get; set; }
-        public void Show() => Screen.Show("browser", Uri?.OriginalString ?? URL);
+        public void Show() => Screen.Show("browser", URL);
     }
 
-    public enum MarketplaceContentType { Applications = 1, Music = 2 }
+    public enum MarketplaceContentType { Applications = 1 }
 
     public class MarketplaceDetailTask
     {
@@ -102,15 +77,12 @@ namespace Microsoft.Phone.Tasks
 
     public class SmsComposeTask
     {
-        public string To { get; set; }
         public string Body { get; set; }
         public void Show() => Screen.Show("sms", Body);
     }
 
     public class EmailComposeTask
     {
-        public string To { get; set; }
-        public string Subject { get; set; }
         public string Body { get; set; }
         public void Show() => Screen.Show("email", Body);
     }
@@ -163,8 +135,6 @@ namespace Microsoft.Phone.Info
     /// <summary>No account is signed in on this phone, so there is no ANID.</summary>
     public static class UserExtendedProperties
     {
-        public static object GetValue(string propertyName) => null;
-
         public static bool TryGetValue(string propertyName, out object propertyValue)
         {
             propertyValue = null;
@@ -192,8 +162,6 @@ namespace System.IO.IsolatedStorage
         public bool Contains(string key) { lock (_values) return _values.ContainsKey(key); }
         public void Add(string key, object value) { lock (_values) _values.Add(key, value); }
         public bool Remove(string key) { lock (_values) return _values.Remove(key); }
-        public void Clear() { lock (_values) _values.Clear(); }
-        public void Save() { }
     }
 }
 

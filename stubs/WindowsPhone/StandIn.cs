@@ -57,9 +57,6 @@ namespace WindowsPhone.StandIn
             Application.Current.RaiseExit();
             Closed = true;
         }
-
-        /// <summary>Turns the shown page.</summary>
-        public static void Turn(PageOrientation orientation) => Page.ChangeOrientation(orientation);
     }
 
     /// <summary>What a person does with the phone.</summary>
@@ -88,8 +85,7 @@ namespace WindowsPhone.StandIn
         /// <summary>The finger down, maybe moving, then lifted: MouseLeftButtonUp bubbles to the parents until handled.</summary>
         private static void Press(UIElement target, Action move)
         {
-            var args = new MouseButtonEventArgs { OriginalSource = target };
-            target.RaiseMouseLeftButtonDown(args);
+            var args = new MouseButtonEventArgs();
             move?.Invoke();
             for (var e = target; e != null && !args.Handled; e = VisualTreeHelper.GetParent(e) as UIElement)
                 e.RaiseMouseLeftButtonUp(args);
@@ -98,7 +94,7 @@ namespace WindowsPhone.StandIn
         /// <summary>A drag by (x, y) pixels (negative y pulls up), ending with the finger's lift.</summary>
         public static void Drag(UIElement target, double x, double y)
         {
-            Press(target, () => target.RaiseManipulationDelta(new Point(x, y)));
+            Press(target, target.RaiseManipulationDelta);
             target.RaiseManipulationCompleted(new Point(x, y));
         }
 
@@ -108,7 +104,7 @@ namespace WindowsPhone.StandIn
             box.Text = text;
         }
 
-        public static void KeyUp(UIElement target, Key key) => target.RaiseKeyUp(new KeyEventArgs { Key = key, OriginalSource = target });
+        public static void KeyUp(UIElement target, Key key) => target.RaiseKeyUp(new KeyEventArgs { Key = key });
 
         public static void Focus(UIElement target) => target.RaiseGotFocus();
 

@@ -14,8 +14,6 @@ namespace Microsoft.Phone.Controls
     /// <summary>Shows its first item until another is selected.</summary>
     public class Pivot : Selector
     {
-        public object Title { get; set; }
-
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
@@ -26,18 +24,15 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItem : ContentControl
     {
-        public object Header { get; set; }
     }
 
     public class Panorama : Selector
     {
-        public object Title { get; set; }
         public object DefaultItem { get; set; }
     }
 
     public class PanoramaItem : ContentControl
     {
-        public object Header { get; set; }
     }
 
     /// <summary>The item a LongListSelector hands out in its selection events.</summary>
@@ -57,8 +52,6 @@ namespace Microsoft.Phone.Controls
             Adopt(_scrollViewer);
         }
 
-        public bool IsFlatList { get; set; }
-
         /// <summary>Selecting an item raises SelectionChanged with it wrapped, then OnSelectionChangedExtends; null raises nothing.</summary>
         public object SelectedItem
         {
@@ -69,8 +62,7 @@ namespace Microsoft.Phone.Controls
                 _selectedItem = value;
                 if (value == null || Equals(old, value))
                     return;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    old == null ? new object[0] : new object[] { new LongListSelectorItem(old) }, new object[] { new LongListSelectorItem(value) }) { OriginalSource = this });
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new object[] { new LongListSelectorItem(value) }));
                 OnSelectionChangedExtends();
             }
         }
@@ -86,8 +78,6 @@ namespace Microsoft.Phone.Controls
     {
         private bool? _isChecked = false;
 
-        public object Header { get; set; }
-
         /// <summary>A change raises Checked or Unchecked.</summary>
         public bool? IsChecked
         {
@@ -97,7 +87,7 @@ namespace Microsoft.Phone.Controls
                 if (_isChecked == value)
                     return;
                 _isChecked = value;
-                (value == true ? Checked : Unchecked)?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                (value == true ? Checked : Unchecked)?.Invoke(this, new RoutedEventArgs());
             }
         }
 
@@ -107,9 +97,6 @@ namespace Microsoft.Phone.Controls
 
     public class WrapPanel : Panel
     {
-        public Orientation Orientation { get; set; } = Orientation.Horizontal;
-        public double ItemWidth { get; set; }
-        public double ItemHeight { get; set; }
     }
 
     /// <summary>Opening it raises Opened.</summary>
@@ -124,7 +111,7 @@ namespace Microsoft.Phone.Controls
             {
                 _isOpen = value;
                 if (value)
-                    Opened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                    Opened?.Invoke(this, new RoutedEventArgs());
             }
         }
 
@@ -147,18 +134,9 @@ namespace Microsoft.Phone.Controls
 
     public class MenuItem : ItemsControl
     {
-        public object Header { get; set; }
-        public System.Windows.Input.ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-
         public event RoutedEventHandler Click;
 
-        /// <summary>A tap raises Click and runs the command.</summary>
-        internal void PerformClick()
-        {
-            Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
-        }
+        /// <summary>A tap raises Click.</summary>
+        internal void PerformClick() => Click?.Invoke(this, new RoutedEventArgs());
     }
 }
