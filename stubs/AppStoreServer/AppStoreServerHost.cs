@@ -95,11 +95,6 @@ public sealed class Store
         var p = path.ToLowerInvariant();
         var m = Regex.Match(p, @"^/pic/[\w.-]*_(\d{1,4})x(\d{1,4})\.png$");
         if (m.Success) return Png(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), p);
-        if ((m = Regex.Match(p, @"^/file/(\d+)_[\w.]+\.xap$")).Success)
-            return App(m.Groups[1].Value) == null ? NotFound : new(200, "application/x-silverlight-app", Encoding.UTF8.GetBytes("stand-in package " + p));
-        if ((m = Regex.Match(p, @"^/app/\w+/(\d+)_[^/]*\.html$")).Success)
-            return App(m.Groups[1].Value) is { } app ? Html(Field(app, "AppName"), Field(app, "AppDescription")) : NotFound;
-        if (p.TrimEnd('/') == "/client") return Html("客户端下载", "最新版本 " + A(db, "ClientVersion"));
         return p.Substring(p.LastIndexOf('/') + 1) switch
         {
             "applist.aspx" => AppList(q),
@@ -275,8 +270,6 @@ public sealed class Store
     static readonly Reply NotFound = new(404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("not found"));
     static Reply Text(string s, string type = "text/plain") => new(200, type + "; charset=utf-8", Encoding.UTF8.GetBytes(s));
     static Reply Xml(XElement root) => Text("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n" + root, "text/xml");
-    static Reply Html(string title, string body) => Text($"<html><head><meta charset=\"utf-8\"><title>{WebUtility.HtmlEncode(title)}</title></head>"
-        + $"<body><h1>{WebUtility.HtmlEncode(title)}</h1><p>{WebUtility.HtmlEncode(body)}</p></body></html>", "text/html");
 
     /// <summary>A blank w×h PNG (8-bit RGB) in one colour derived from <paramref name="key"/>.</summary>
     static Reply Png(int w, int h, string key)
