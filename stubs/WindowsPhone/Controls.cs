@@ -274,11 +274,7 @@ namespace System.Windows.Controls.Primitives
             }
         }
 
-        public int SelectedIndex
-        {
-            get => _selectedItem == null ? -1 : Items.IndexOf(_selectedItem);
-            set => SelectedItem = value < 0 ? null : Items[value];
-        }
+        public int SelectedIndex => _selectedItem == null ? -1 : Items.IndexOf(_selectedItem);
 
         public event SelectionChangedEventHandler SelectionChanged;
 

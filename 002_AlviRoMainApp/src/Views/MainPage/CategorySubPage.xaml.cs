@@ -34,6 +34,8 @@ namespace AlviRo.MainApp.Views.MainPage
                     ELB.ItemsSource = ViewModel.CategoryList;
             };
             ViewModel.Init.Execute(null);
+            // Loaded comes again on each return to the page; the joins are made once.
+            LayoutRoot.Loaded -= LayoutRoot_Loaded;
         }
 
         private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)

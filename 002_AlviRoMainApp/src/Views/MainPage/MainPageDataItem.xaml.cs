@@ -25,6 +25,8 @@ namespace AlviRo.MainApp.Views.MainPage
             ELB.ItemsSource = ViewModel.ApplicationList;
             Controls.AppInfoListItem.JoinMenu(ELB, ViewModel.AppListContextMenu);
             ViewModel.Init.Execute(null);
+            // Loaded comes again on each return to the page; the joins are made once.
+            LayoutRoot.Loaded -= LayoutRoot_Loaded;
         }
 
         private void ELB_SelectionChanged(object sender, SelectionChangedEventArgs e)
