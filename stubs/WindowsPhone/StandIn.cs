@@ -146,8 +146,8 @@ namespace WindowsPhone.StandIn
         }
 
         /// <summary>
-        /// One line of a person's input on the shown page: "tap NAME", "bar TEXT" (app-bar button or
-        /// menu item), "choose NAME INDEX", "type NAME TEXT", "enter NAME", "drag NAME DY",
+        /// One line of a person's input on the shown page: "tap NAME" (or a button's TEXT), "bar TEXT"
+        /// (app-bar button or menu item), "choose NAME INDEX", "type NAME TEXT", "enter NAME", "drag NAME DY",
         /// "toggle NAME", "scroll NAME", "hold NAME INDEX ENTRY" (an entry of a held item's menu), "back".
         /// </summary>
         public static void Perform(string line)
@@ -159,19 +159,23 @@ namespace WindowsPhone.StandIn
                 throw new ArgumentException("No page is shown yet");
             // The person sees only the chosen item of a pivot: names there come first.
             bool Hidden(DependencyObject e) => e != null && (e is PivotItem item && item.Parent is Pivot pivot && pivot.SelectedItem != item || Hidden(e.VisualParent));
-            object Named() => Descendants(Phone.Page).OfType<FrameworkElement>().Where(e => e.Name == words[1]).OrderBy(Hidden).FirstOrDefault()
+            object Named(Func<FrameworkElement, bool> orElse = null) => Descendants(Phone.Page).OfType<FrameworkElement>().Where(e => e.Name == words[1]).OrderBy(Hidden).FirstOrDefault()
+                ?? Descendants(Phone.Page).OfType<FrameworkElement>().Where(orElse ?? (_ => false)).OrderBy(Hidden).FirstOrDefault()
                 ?? throw new ArgumentException("No element named " + words[1]);
             switch (words[0])
             {
-                case "tap": Tap(Named()); break;
+                // A button with no name is found by its text.
+                case "tap": Tap(Named(e => e is ButtonBase { Content: string text } && text == line.Trim().Substring(4))); break;
                 case "bar":
                     var bar = Phone.Page.ApplicationBar;
                     Tap(bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>())
                         .First(b => b.Text == line.Trim().Substring(4)));
                     break;
                 case "choose":
+                    // A list of groups shows the items of its groups one after another, under the group names.
                     var list = (ItemsControl)Named();
-                    Choose(list, list.Items[int.Parse(words[2])]);
+                    Choose(list, list.Items.Cast<object>().SelectMany(i => i.GetType().GetInterfaces().Any(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IGrouping<,>))
+                        ? ((System.Collections.IEnumerable)i).Cast<object>() : new[] { i }).ElementAt(int.Parse(words[2])));
                     break;
                 case "type": Type((TextBox)Named(), words.Length > 2 ? words[2] : ""); break;
                 case "enter": KeyUp((UIElement)Named(), Key.Enter); break;

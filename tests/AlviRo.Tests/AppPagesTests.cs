@@ -257,9 +257,8 @@ namespace AlviRo.Tests
                 Assert.Equal(on, keys.Select(k => Switch(k).IsChecked == true));
                 Assert.Equal(on.Select(o => o ? "开" : "关"), keys.Select(k => (string)Switch(k).Content));
 
-                Button Link(string text) => Device.Descendants(Phone.Page).OfType<Button>().Single(b => (string)b.Content == text);
-                Assert.Equal("http://portal.example", Next("browser", () => Device.Tap(Link("官方网站"))));
-                Assert.EndsWith("http://portal.example/app/", Next("sms", () => Device.Tap(Link("分享给朋友"))));
+                Assert.Equal("http://portal.example", Next("browser", () => Device.Perform("tap 官方网站")));
+                Assert.EndsWith("http://portal.example/app/", Next("sms", () => Device.Perform("tap 分享给朋友")));
             }
         }
 

@@ -89,6 +89,10 @@ namespace AlviRo.Tests
             PhoneRun.Do(() => Device.Perform("type KeyWords " + key));
             PhoneRun.Do(() => Device.Perform("tap DoSearch"));
             Shows(list, "s=" + Uri.EscapeDataString(key));
+            PhoneRun.Do(() => Device.Perform("hold ELB 0 3"));     // the held result's menu: its detail
+            PhoneRun.WaitFor(() => Phone.Page is AppInfoView, "the held result's detail");
+            Assert.Equal("/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + ((ApplicationInfo)list.Items[0]).AppId, Screen.Last("navigate"));
+            PhoneRun.Do(Device.Back);
             ChooseOpensDetail(list, list.Items[0]);
         }
 
@@ -160,7 +164,9 @@ namespace AlviRo.Tests
             Assert.Equal(groups.Select(g => g.Elements("Item").Select(i => i.Element("AppId").Value)), shown.Select(g => g.Select(a => a.AppId)));
             var apps = shown.SelectMany(g => g).ToList();
             Assert.Equal(Enumerable.Range(1, apps.Count).Select(i => i + "."), apps.Select(a => a.ItemOrder));
-            ChooseOpensDetail(list, apps.Last());
+            PhoneRun.Do(() => Device.Perform("choose ELB " + (apps.Count - 1)));
+            PhoneRun.WaitFor(() => Phone.Page is AppInfoView, "the app detail");
+            Assert.Equal("/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + apps.Last().AppId, Screen.Last("navigate"));
         }
 
         [Fact]

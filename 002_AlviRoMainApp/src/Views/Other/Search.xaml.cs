@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using AlviRo.Components;
+using AlviRo.MainApp.ViewModel;
 using AlviRo.MainApp.ViewModel.Other;
 
 namespace AlviRo.MainApp.Views.Other
@@ -30,6 +31,12 @@ namespace AlviRo.MainApp.Views.Other
                 if (e.PropertyName == "KeyWords")
                     SearchBar.KeyWord = dataContext.KeyWords;
             };
+            // The held result's menu runs the app-list commands on the held app.
+            var commands = new ApplicationListContextMenu();
+            ZuneDownload.Click += (s, e) => commands.ZuneDownload.Execute(sectionContextMenu.DataContext);
+            FreeDownload.Click += (s, e) => commands.FreeDownload.Execute(sectionContextMenu.DataContext);
+            CommentShare.Click += (s, e) => commands.CommentShare.Execute(sectionContextMenu.DataContext);
+            Share.Click += (s, e) => commands.Detail.Execute(sectionContextMenu.DataContext);
         }
 
         private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
