@@ -64,9 +64,10 @@ namespace AlviRo.Components
         {
             WebClient client = new WebClient();
 
-            // Null filters format as empty values, e.g. a null AppPrice gives "p=".
+            // Null filters format as empty values, e.g. a null AppPrice gives "p="; the keywords
+            // are escaped, so "&", "#" or spaces in them stay part of the search.
             string urlString = string.Format("http://wp.appstore.example/api/applist.aspx?c={0}&s={1}&p={2}&l={3}&o={4}&page={5}",
-                this.CategoryEnAbbr, this.KeyWords, this.AppPrice, this.AppLanguage, this.Sort,this.Page.ToString());
+                this.CategoryEnAbbr, HttpUtility.UrlEncode(this.KeyWords), this.AppPrice, this.AppLanguage, this.Sort,this.Page.ToString());
 
             client.DownloadStringAsync(new Uri(urlString));
             client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);

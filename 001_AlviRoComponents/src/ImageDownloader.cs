@@ -71,6 +71,7 @@ namespace AlviRo.Components
         public void ProcessDownload(ApplicationInfo app)
         {
             this.app = app;
+            this.subject = null;
             picPath = app.AppIconPath;
             ProcessDownload();
         }
@@ -78,6 +79,7 @@ namespace AlviRo.Components
         public void ProcessDownload(Subject app)
         {
             this.subject = app;
+            this.app = null;
             picPath = app.SubjectIconPath;
             ProcessDownload();
         }
@@ -114,7 +116,10 @@ namespace AlviRo.Components
                 Completed = true;
                 // Completion is raised from inside ProcessDownload on a cache hit, so a listener
                 // that starts the next load recurses through this method.
-                OnCompleted(null, EventArgs.Empty);
+                if (EventHelper.EventExist(OnCompleted))
+                {
+                    OnCompleted(null, EventArgs.Empty);
+                }
                 return;
             }
 
@@ -137,6 +142,7 @@ namespace AlviRo.Components
                 try
                 {
                     using (var Store = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (var stream = e.Result)
                     {
                         // GetIconCachePath reads the current app or subject, so a new
                         // ProcessDownload before this callback would write under the new item's
@@ -152,7 +158,7 @@ namespace AlviRo.Components
                             e.Result.Read(bytes, 0, bytes.Length);
                             fileIntoIsolatedStorage.Write(bytes, 0, bytes.Length);
                             fileIntoIsolatedStorage.Flush();
-                            var stream = e.Result;
+                            stream.Position = 0;
                             BitmapImage bi = new BitmapImage();
                             bi.SetSource(stream);
 
@@ -167,7 +173,10 @@ namespace AlviRo.Components
             // Completion is raised on success, error and cancel alike, so a queue driven by this
             // event always moves on.
             Completed = true;
-            OnCompleted(null, EventArgs.Empty);
+            if (EventHelper.EventExist(OnCompleted))
+            {
+                OnCompleted(null, EventArgs.Empty);
+            }
         }
 
         public void StopDownload()

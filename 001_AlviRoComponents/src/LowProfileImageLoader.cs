@@ -183,17 +183,20 @@ namespace AlviRo.Components
                     //如果文件本地缓存存在，则直接从本地加载，不再调用HTTP请求
                     if (IsolatedStorageFileHelper.FileExists(filePath))
                     {
-                        BitmapImage bitmap = null;
+                        var cached = new MemoryStream();
+                        using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                         using (var ms = new IsolatedStorageFileStream(filePath,
-                            FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
+                            FileMode.Open, isoStore))
                         {
-                            bitmap = new BitmapImage();
-                            bitmap.SetSource(ms);
+                            ms.CopyTo(cached);
                         }
+                        cached.Position = 0;
 
-                        // Image.Source may only be set on the UI thread.
+                        // A BitmapImage may only be made, and Image.Source set, on the UI thread.
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
+                            BitmapImage bitmap = new BitmapImage();
+                            bitmap.SetSource(cached);
                             request.Image.Source = bitmap;
                         });
 
@@ -237,11 +240,11 @@ namespace AlviRo.Components
 
                         //保存到本地
                         string savePath = responseState.Uri.ToString();
-                        // A URI under the store host maps to its cache path. Any other absolute
-                        // http URI is not written to storage.
-                        if (savePath.StartsWith("http://wp.appstore.example"))
+                        // A relative URI or one under the store host maps to the cache path it is
+                        // looked up by. Any other absolute http URI is not written to storage.
+                        if (!savePath.StartsWith("http://") || savePath.StartsWith("http://wp.appstore.example"))
                         {
-                            savePath = GetIconCachePath(savePath.Replace("http://wp.appstore.example", ""));
+                            savePath = GetIconCachePath(savePath);
 
                         }
 
@@ -257,6 +260,8 @@ namespace AlviRo.Components
                                 output.Write(data, 0, data.Length);
                                 output.Flush();
                             }
+                            // Decoding below reads the stream again from its start.
+                            stream.Position = 0;
 
                         }
 
@@ -267,6 +272,7 @@ namespace AlviRo.Components
                             BitmapImage image = new BitmapImage();
                             image.SetSource(stream);
                             responseState.Image.Source = image;
+                            webResponse.Close();
                         });
 
                     }
@@ -280,15 +286,15 @@ namespace AlviRo.Components
         }
 
        /// <summary>
-       /// An http path maps to "Icon/Unknow/" plus the text after the first '#'; it must contain
-       /// '#', or the [1] index throws. Any other path keeps the text before the first '#', e.g.
-       /// "/Icon/a.png#v2" gives "/Icon/a.png".
+       /// An http path with a '#' maps to "Icon/Unknow/" plus the text after the first '#'. Any
+       /// other path keeps the text before the first '#', e.g. "/Icon/a.png#v2" gives
+       /// "/Icon/a.png", so an http path without one stays an http path and is not cached.
        /// </summary>
        public static string GetIconCachePath(string path)
         {
             string res = string.Empty;
 
-            if (path.StartsWith("http"))
+            if (path.StartsWith("http") && path.Contains("#"))
             {
                  res = "Icon/Unknow/";
              

@@ -50,10 +50,10 @@ namespace AlviRo.Components
 
         private void wc_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            if (e.Error != null)
+            if (e.Cancelled)
             {
-                // On a failed download the chain stops here: the index is not advanced and
-                // completion is never raised.
+                // A run cancelled by Clear stops here: the index is not advanced and completion
+                // is not raised.
                 return;
             }
 
@@ -61,10 +61,14 @@ namespace AlviRo.Components
 
                 try
                 {
-                    var stream = e.Result;
-                    BitmapImage bi = new BitmapImage();
-                    bi.SetSource(stream);
-                    lists[alreadyDownloaded].Pic = bi;
+                    // A failed download makes e.Result throw, so that picture is passed over
+                    // like one that cannot be decoded.
+                    using (var stream = e.Result)
+                    {
+                        BitmapImage bi = new BitmapImage();
+                        bi.SetSource(stream);
+                        lists[alreadyDownloaded].Pic = bi;
+                    }
 
                 }
                 catch (Exception)
@@ -72,8 +76,8 @@ namespace AlviRo.Components
                 }
                 finally
                 {
-                    // The index advances even when the picture cannot be decoded, so a bad image
-                    // leaves Pic unset but does not stall the rest.
+                    // The index advances even when the picture fails to download or be decoded, so
+                    // a bad image leaves Pic unset but does not stall the rest.
                     alreadyDownloaded++;
                 }
 

@@ -7,8 +7,8 @@ using System.Text;
 namespace AlviRo.Components
 {
     /// <summary>
-    /// One POST per call; msg is kept in a field for the request stream callback, so a second
-    /// PostMsg before that callback replaces the data.
+    /// One POST per call; each call's msg is handed to its own request stream callback, so a
+    /// second PostMsg before that callback does not replace the first one's data.
     /// </summary>
     public class MsgPostHelper
     {
@@ -41,11 +41,11 @@ namespace AlviRo.Components
             request.CookieContainer = Cookie;
             request.ContentType = "application/x-www-form-urlencoded";
             request.Method = "POST";
-            request.BeginGetRequestStream(new AsyncCallback(ContinueGettingResponse), request);
+            request.BeginGetRequestStream(new AsyncCallback(asyncRes => ContinueGettingResponse(asyncRes, msg)), request);
         }
 
 
-        private void ContinueGettingResponse(IAsyncResult asyncRes)
+        private void ContinueGettingResponse(IAsyncResult asyncRes, List<KeyValuePair<string, string>> msg)
         {
            
             var request = (HttpWebRequest)asyncRes.AsyncState;
@@ -69,10 +69,20 @@ namespace AlviRo.Components
         {
             var request = (HttpWebRequest)asyncRes.AsyncState;
             // Runs on a background thread; subscribers receive the response text as sender and
-            // must switch to the UI thread themselves.
-            var response = (HttpWebResponse)request.EndGetResponse(asyncRes);
-            var sr = new StreamReader(response.GetResponseStream());
-            var s = sr.ReadToEnd();
+            // must switch to the UI thread themselves. An error status or a failed network hands
+            // on an empty text.
+            var s = string.Empty;
+            try
+            {
+                using (var response = (HttpWebResponse)request.EndGetResponse(asyncRes))
+                using (var sr = new StreamReader(response.GetResponseStream()))
+                {
+                    s = sr.ReadToEnd();
+                }
+            }
+            catch (WebException)
+            {
+            }
 
             if (EventHelper.EventExist(OnCallBack))
             {

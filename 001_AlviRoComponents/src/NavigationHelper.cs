@@ -88,7 +88,7 @@ namespace AlviRo.Components
                 {
                     NavigationService.RemoveBackEntry();
                 }
-                if (RootFrame != null)
+                else if (RootFrame != null)
                 {
                     RootFrame.RemoveBackEntry();
                 }

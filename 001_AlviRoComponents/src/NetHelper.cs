@@ -72,18 +72,25 @@ namespace AlviRo.Components
             var req = asyncRes.AsyncState as HttpWebRequest;
             if (req == null)
                 return;
-            // A failed request throws from EndGetResponse on this callback thread, and CallBack is
-            // not raised.
-            HttpWebResponse response = (HttpWebResponse)req.EndGetResponse(asyncRes);
-
-            SuccessCookies = response.Cookies;
-
-            using (Stream stream = response.GetResponseStream())
+            // A failed request (an error status, a timeout, no network) leaves Result empty, and
+            // CallBack is still raised.
+            try
             {
-                using (StreamReader reader = new StreamReader(stream))
+                HttpWebResponse response = (HttpWebResponse)req.EndGetResponse(asyncRes);
+
+                SuccessCookies = response.Cookies;
+
+                using (Stream stream = response.GetResponseStream())
                 {
-                    this.Result = reader.ReadToEnd();
+                    using (StreamReader reader = new StreamReader(stream))
+                    {
+                        this.Result = reader.ReadToEnd();
+                    }
                 }
+            }
+            catch (WebException)
+            {
+                this.Result = string.Empty;
             }
 
             // CallBack fires only when a handler is attached.

@@ -16,10 +16,11 @@ namespace AlviRo.Components
         /// <returns>true:版本1较高，false:版本1不高于版本2</returns>
         public static bool VersionCompare(string v1, string v2)
         {
-            // Both strings go through the same packing, so the result depends only on the packed
-            // integers.
-            int iv1 = VersionToInt(v1);
-            int iv2 = VersionToInt(v2);
+            // Both strings go through the same packing over the same number of parts, the shorter
+            // one counting its missing parts as 0, so the result depends only on the packed integers.
+            int parts = Math.Max(v1.Split('.').Length, v2.Split('.').Length);
+            int iv1 = VersionToInt(v1, parts);
+            int iv2 = VersionToInt(v2, parts);
             return iv1 > iv2;
         }
         /// <summary>
@@ -27,17 +28,17 @@ namespace AlviRo.Components
         /// </summary>
         /// <param name="v"></param>
         /// <returns></returns>
-        private static int VersionToInt(string v)
+        private static int VersionToInt(string v, int parts)
         {
             // A null string throws here, and a part that is not a number makes Convert.ToInt32
             // throw FormatException.
             string[] va = v.Split('.');
             int i = 0;
-            for (int j = 0; j < va.Length; j++)
+            for (int j = 0; j < parts; j++)
             {
                 // Each part multiplies the running total by 101 and then adds the part. For
                 // example, "1.1" gives 1, then 1 + 100 + 1 = 102.
-                i += i * 100 + System.Convert.ToInt32(va[j]);
+                i += i * 100 + (j < va.Length ? System.Convert.ToInt32(va[j]) : 0);
             }
 
             return i;

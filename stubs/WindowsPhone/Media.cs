@@ -64,12 +64,13 @@ namespace System.Windows.Media.Imaging
         public int PixelWidth { get; protected set; }
         public int PixelHeight { get; protected set; }
 
-        /// <summary>Reads the picture's pixel size from the stream, from its start when it can seek.</summary>
+        /// <summary>Reads the picture's pixel size from the stream, from where it stands, as the phone decodes it.</summary>
         public void SetSource(Stream streamSource)
         {
-            if (streamSource.CanSeek)
-                streamSource.Position = 0;
-            var info = ImageInfo.FromStream(streamSource) ?? throw new InvalidOperationException("Not a picture.");
+            var rest = new MemoryStream();
+            streamSource.CopyTo(rest);
+            rest.Position = 0;
+            var info = ImageInfo.FromStream(rest) ?? throw new InvalidOperationException("Not a picture.");
             PixelWidth = info.Width;
             PixelHeight = info.Height;
         }

@@ -93,20 +93,28 @@ namespace AlviRo.Tests
                 Assert.Equal("pre=p1|/a?&k=v+1", Get(net, prefix + "a", new Pairs { new("k", "v 1") }, new CookieCollection { new Cookie("pre", "p1") }));
                 Assert.Equal("s1", net.SuccessCookies["sid"].Value);
                 Assert.Matches(@"^(pre=p1; sid=s1|sid=s1; pre=p1)\|/b\?x=1&k=2$", Get(net, prefix + "b?x=1", new Pairs { new("k", "2") }));
+                Assert.Equal("", Get(net, "http://127.0.0.1:" + FreePort() + "/"));
             }
             finally { listener.Stop(); }
         }
 
-        /// <summary>A posted form is read by the server (comment stored: 1), the reply handed on; a fire-and-forget GET arrives.</summary>
+        /// <summary>A posted form is read by the server (comment stored: 1; two posts at once each send their own), a failed post hands on ""; a fire-and-forget GET arrives.</summary>
         [Fact]
         public void PostAndFireAndForgetReachTheServer()
         {
-            Assert.Equal("1", Await<string>(done =>
+            var post = new MsgPostHelper();
+            var replies = new ConcurrentQueue<string>();
+            post.CallBack += (s, e) => replies.Enqueue((string)s);
+            PhoneRun.Do(() =>
             {
-                var post = new MsgPostHelper();
-                post.CallBack += (s, e) => done((string)s);
                 post.PostMsg("http://wp.appmarket.example/api/AppComment.aspx", new Pairs { new("a", "post"), new("id", "209"), new("content", "表单 " + Guid.NewGuid()) });
-            }, "the post's reply"));
+                post.PostMsg("http://wp.appmarket.example/api/AppComment.aspx", new Pairs { new("a", "post"), new("id", "207"), new("content", "表单 " + Guid.NewGuid()) });
+            });
+            PhoneRun.WaitFor(() => replies.Count == 2, "the posts' replies");
+            Assert.Equal(new[] { "1", "1" }, replies);
+            post.PostMsg("http://127.0.0.1:" + FreePort() + "/", new Pairs());
+            PhoneRun.WaitFor(() => replies.Count == 3, "the failed post's reply");
+            Assert.Equal("", replies.Last());
 
             var dc = "dc=rp" + Guid.NewGuid().ToString("N");
             PhoneRun.Do(() => RequestProcesser.Request("http://portal.example/api/UserData.aspx?a=add&" + dc));
@@ -207,7 +215,7 @@ namespace AlviRo.Tests
             PhoneRun.WaitFor(() => Stored("a3", "s2") == 2, "the held icons stored");
         }
 
-        /// <summary>An image shows the placeholder, then the downloaded picture; an icon stored by ImageDownloader comes from the cache.</summary>
+        /// <summary>An image shows the placeholder, then the downloaded picture; icons stored by ImageDownloader or by the loader come from the cache.</summary>
         [Fact]
         public void LowProfileImageLoaderShowsPlaceholderThenPicture()
         {
@@ -220,18 +228,30 @@ namespace AlviRo.Tests
             });
             PhoneRun.WaitFor(() => image.Source is BitmapImage { PixelWidth: 64, PixelHeight: 32 }, "the picture");
 
-            var stored = new ImageDownloader(new ApplicationInfo { AppId = "lp2", AppIconPath = "http://wp.appstore.example/pic/cmp_lp_24x12.png" });
+            var app = new ApplicationInfo { AppId = "lp2", AppIconPath = "http://wp.appstore.example/pic/cmp_lp_24x12.png" };
+            var stored = new ImageDownloader(app);
             stored.ImageDownloaded += (s, e) => LowProfileImageLoader.SetUriSource(image, new Uri("http://wp.appstore.example/pic/cmp_lp_24x12.png#lp2_app.png"));
             PhoneRun.Do(stored.ProcessDownload);
             PhoneRun.WaitFor(() => image.Source is BitmapImage { PixelWidth: 24 }, "the cached picture");
+            PhoneRun.Do(new ImageDownloader(app).ProcessDownload);
             Assert.Equal(1, proxy.Count("/pic/cmp_lp_24x12.png"));
+
+            // Absolute store, relative with a fragment, twice each: the second comes from the cache; no fragment still loads.
+            foreach (var (uri, width) in new[] { ("http://wp.appstore.example/pic/cmp_lp_64x32.png#lp1_app.png", 64), ("/pic/cmp_lp_32x16.png#lp3", 32),
+                ("/pic/cmp_lp_32x16.png#lp3", 32), ("http://wp.appstore.example/pic/cmp_lp_16x8.png", 16) })
+            {
+                var shown = new Image();
+                PhoneRun.Do(() => LowProfileImageLoader.SetUriSource(shown, new Uri(uri, UriKind.RelativeOrAbsolute)));
+                PhoneRun.WaitFor(() => shown.Source is BitmapImage { PixelWidth: var w } && w == width, uri);
+            }
+            Assert.Equal(new[] { 1, 1 }, new[] { "/pic/cmp_lp_64x32.png", "/pic/cmp_lp_32x16.png" }.Select(proxy.Count));
         }
 
         /// <summary>Banner pictures are downloaded one after another onto their items, then completion is raised.</summary>
         [Fact]
         public void MarqueeDownloaderLoadsPicturesInTurn()
         {
-            var items = new[] { 48, 24, 12 }.Select(w => new Marquee { picPath = "/pic/cmp_banner_" + w + "x10.png" }).ToList();
+            var items = new[] { "48x10", "missing", "24x10", "12x10" }.Select(w => new Marquee { picPath = "/pic/cmp_banner_" + w + ".png" }).ToList();
             using var proxy = new Proxy();
             Await<object>(done =>
             {
@@ -239,7 +259,7 @@ namespace AlviRo.Tests
                 marquee.DownloadCompleted += (s, e) => done(e);
                 marquee.ProcessDownload(items);
             }, "the banner pictures");
-            Assert.Equal(new[] { 48, 24, 12 }, items.Select(m => ((BitmapImage)m.Pic).PixelWidth));
+            Assert.Equal(new[] { 48, 0, 24, 12 }, items.Select(m => (m.Pic as BitmapImage)?.PixelWidth ?? 0));
             Assert.Equal(items.Select(m => m.picPath), proxy.Seen.Select(u => u.AbsolutePath).Where(p => p.StartsWith("/pic/cmp_banner_")));
         }
 
@@ -281,8 +301,8 @@ namespace AlviRo.Tests
         [Fact]
         public void HelpersFollowTheirRules()
         {
-            Assert.True(UtilityHelper.VersionCompare("1.2.0.0", new AppConfigMgr()["Version"]) && UtilityHelper.VersionCompare("1.10", "1.9"));
-            Assert.False(UtilityHelper.VersionCompare("1.1.0.3", "1.1.0.3") || UtilityHelper.VersionCompare("1.1.0.3", "1.2.0.0"));
+            Assert.True(UtilityHelper.VersionCompare("1.2.0.0", new AppConfigMgr()["Version"]) && UtilityHelper.VersionCompare("1.10", "1.9") && UtilityHelper.VersionCompare("1.3", "1.2.5"));
+            Assert.False(UtilityHelper.VersionCompare("1.1.0.3", "1.1.0.3") || UtilityHelper.VersionCompare("1.1.0.3", "1.2.0.0") || UtilityHelper.VersionCompare("1.2.5", "1.3"));
             Assert.Throws<KeyNotFoundException>(() => new AppConfigMgr()["Nothing"]);
 
             Assert.Equal(new[] { "1", "2", "3" }, RegHelper.GetMatch("a1 b2\nc3", @"(\w)(\d)", 2));
@@ -329,7 +349,7 @@ namespace AlviRo.Tests
             IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(file);
         }
 
-        /// <summary>Navigate and GoBack go through the root frame; RemoveUntil leaves the given back-stack depth.</summary>
+        /// <summary>Navigate and GoBack go through the root frame; RemoveUntil leaves the given back-stack depth, also with a NavigationService on the same journal.</summary>
         [Fact]
         public void NavigationHelperMovesOnTheFrame()
         {
@@ -343,7 +363,9 @@ namespace AlviRo.Tests
             Go(NavigationHelper.Navigate, "/Views/Setting/SettingAboutView.xaml");
             Go(NavigationHelper.Navigation, "/Views/Other/Search.xaml");
             Assert.Equal(2, Phone.Frame.BackStack.Count());
-            PhoneRun.Do(() => NavigationHelper.RemoveUntil(1));
+            NavigationHelper.NavigationService = Phone.Page.NavigationService;
+            try { PhoneRun.Do(() => NavigationHelper.RemoveUntil(1)); }
+            finally { NavigationHelper.Clear(); }
             Assert.Equal("/Views/MainPage/MainPageView.xaml", Phone.Frame.BackStack.Single().Source.OriginalString);
             PhoneRun.Do(NavigationHelper.GoBack);
             Assert.Same(home, Phone.Page);
