@@ -23,8 +23,8 @@ namespace AlviRo.MainApp
         /// first arrival.
         /// </summary>
         public static AppInfoViewModel CurrentFocusedApplication;
-        private bool _callbackCalled;
-        private bool _succeed;
+        private volatile bool _callbackCalled;
+        private volatile bool _succeed;
         public PhoneApplicationFrame RootFrame { get; private set; }
 
         public App()

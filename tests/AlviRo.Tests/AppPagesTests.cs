@@ -11,6 +11,7 @@ using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using AlviRo.Components;
 using AlviRo.MainApp.Controls;
+using AlviRo.MainApp.ViewModel.AppInfo;
 using AlviRo.MainApp.Views.AppInfo;
 using AlviRo.MainApp.Views.Controls;
 using AlviRo.MainApp.Views.MainPage;
@@ -101,6 +102,20 @@ namespace AlviRo.Tests
             PhoneRun.WaitFor(() => Items<CommentListItem>("CommentList").Length == 10, "the first comments");
             Do(Device.Back);
             Assert.IsType<MainPageView>(Phone.Page);
+        }
+
+        /// <summary>The app's data notifies its bindings by the names of the properties it sets.</summary>
+        [Fact]
+        public void AppDataNotifiesThePropertiesItSets()
+        {
+            var viewModel = new AppInfoViewModel();
+            var changed = new System.Collections.Generic.List<string>();
+            viewModel.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            viewModel.OnDataLoaded += (s, e) => changed.Add("loaded");
+            Do(() => viewModel.LoadApplicationInfo("101"));
+            PhoneRun.WaitFor(() => changed.Contains("loaded"), "the app's data");
+            Assert.Contains("AppPublisher", changed);
+            Assert.All(changed.Where(n => n != "loaded"), n => Assert.NotNull(typeof(AppInfoViewModel).GetProperty(n)));
         }
 
         /// <summary>
@@ -215,7 +230,7 @@ namespace AlviRo.Tests
 
             Do(Device.Back);
             Tap("DoCommend");
-            const string uri = "/Views/AppInfo/CommentAndShare.xaml?type=DoComment&id=208&name=天气通&category=life&enName=Weather Now";
+            var uri = "/Views/AppInfo/CommentAndShare.xaml?type=DoComment&id=208&name=" + HttpUtility.UrlEncode("天气通") + "&category=life&enName=Weather+Now";
             PhoneRun.WaitFor(() => Phone.Page is CommentAndShare && Screen.Last("navigate") == uri, uri);
             Assert.Null(PhoneRun.Named<Panorama>("PagesContainer").DefaultItem);
             void Post(string content, string message)
@@ -278,7 +293,7 @@ namespace AlviRo.Tests
                 Assert.Equal(app.ZuneUrl.Split('=')[1], Next("marketplace", () => Device.Tap(entries[0](Device.Hold(list, app)))));
                 var detail = "/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + app.AppId;
                 Opens(list, app, entries[1], detail + "&type=freedown");
-                Opens(list, app, entries[2], "/Views/AppInfo/CommentAndShare.xaml?id=" + app.AppId + "&name=" + app.AppName);
+                Opens(list, app, entries[2], "/Views/AppInfo/CommentAndShare.xaml?id=" + app.AppId + "&name=" + HttpUtility.UrlEncode(app.AppName));
                 Opens(list, app, entries[3], detail);
             }
 

@@ -131,8 +131,9 @@ namespace AlviRo.Tests
             {
                 var list = List(name + "ELB");
                 Shows(list, "c=puzzle&o=" + sort + "&page=1");
-                PullUp(list);
+                PhoneRun.Do(() => { Device.Drag(list, 0, -200); Device.Drag(list, 0, -200); });     // again while the page comes
                 Shows(list, "c=puzzle&o=" + sort + "&page=1", "c=puzzle&o=" + sort + "&page=2");
+                Assert.DoesNotContain(PhoneRun.Store.Requests, r => r.EndsWith("c=puzzle&s=&p=&l=&o=" + sort + "&page=3"));
                 Assert.Equal(Enumerable.Range(1, 11).Select(i => i + "."), list.Items.Cast<ApplicationInfo>().Select(a => a.ItemOrder));
             }
             var viewModel = (CategoryDetailViewModel)page.DataContext;

@@ -86,6 +86,11 @@ namespace AlviRo.Tests
             PhoneRun.Do(() => Device.Tap(container));
             PhoneRun.WaitFor(() => Screen.Last("navigate") == "/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + shown.ID, "the banner's app");
             PhoneRun.Home();
+
+            // A banner swiped before its pictures have come stays put, then shows them.
+            RecommendationItem early = null;
+            PhoneRun.Do(() => { early = new RecommendationItem(); early.SetMarqueeItem(viewModel.MarqueeList); Device.Drag(PhoneRun.Named<Grid>("LayoutRoot", early), 0, -100); });
+            PhoneRun.WaitFor(() => PhoneRun.Named<Canvas>("ItemContainer", early).Children.Count == viewModel.MarqueeList.Count, "the swiped banner's pictures");
         }
 
         [Fact]
@@ -95,7 +100,7 @@ namespace AlviRo.Tests
             var main = ViewModelLocator.MainPageStatic;
             foreach (var (viewModel, sort, name) in new[] { (main.ZuneDataContext, "p=0&l=&o=zune", "ZunePage"), (main.LatestDataContext, "p=&l=&o=", "LatestPage"), (main.PopularDataContext, "p=&l=&o=hot", "PopularPage") })
             {
-                PhoneRun.WaitFor(() => Requested(sort + "&page=3") && viewModel.ApplicationList.Count > 0, name + " pages 1-3");
+                PhoneRun.WaitFor(() => Requested(sort + "&page=3") && viewModel.ApplicationList.Count > 0 && !viewModel.LoadingNext, name + " pages 1-3");
                 Assert.True(Requested(sort + "&page=1") && Requested(sort + "&page=2"));
                 Assert.Equal(Enumerable.Range(1, viewModel.ApplicationList.Count).Select(i => i + "."), viewModel.ApplicationList.Select(a => a.ItemOrder));
                 var list = PhoneRun.Named<ExtendListBox>("ELB", PhoneRun.Named<MainPageDataItem>(name));
@@ -103,7 +108,7 @@ namespace AlviRo.Tests
                 // Each list's icons are stored for the next time.
                 PhoneRun.WaitFor(() => viewModel.ApplicationList.All(a => IsolatedStorageFileHelper.FileExists(a.AppIconPath.TrimStart('/'))), name + " icons");
                 PhoneRun.Do(() => Device.Drag(list, 0, -200));
-                PhoneRun.WaitFor(() => Requested(sort + "&page=4"), name + " next page");
+                PhoneRun.WaitFor(() => Requested(sort + "&page=4") && !viewModel.LoadingNext, name + " next page");
             }
             var latest = PhoneRun.Named<ExtendListBox>("ELB", PhoneRun.Named<MainPageDataItem>("LatestPage"));
             var app = main.LatestDataContext.ApplicationList[0];
@@ -145,7 +150,7 @@ namespace AlviRo.Tests
             // A short page is the last: pulling up again asks for nothing.
             PhoneRun.Do(() => Device.Drag(list, 0, -200));
             PhoneRun.Do(() => { });
-            Assert.False(Requested("subjectlist.aspx?f=client&page=3"));
+            Assert.False(Requested("subjectlist.aspx?f=client&page=3") || viewModel.LoadingNext);
             PhoneRun.WaitFor(() => viewModel.Subjects.All(s => IsolatedStorageFileHelper.FileExists(s.SubjectIconPath.TrimStart('/'))), "the topic icons");
 
             var subject = viewModel.Subjects[1];

@@ -88,8 +88,8 @@ namespace AlviRo.MainApp.ViewModel
                             ApplicationInfo info = (ApplicationInfo)p;
                             if (info != null)
                             {
-                                // AppName is put into the query string as it is, without escaping.
-                                NavigationHelper.Navigate(new Uri("/Views/AppInfo/CommentAndShare.xaml?id=" + info.AppId + "&name=" + info.AppName, UriKind.Relative));
+                                // AppName is escaped for the query string.
+                                NavigationHelper.Navigate(new Uri("/Views/AppInfo/CommentAndShare.xaml?id=" + info.AppId + "&name=" + System.Net.HttpUtility.UrlEncode(info.AppName), UriKind.Relative));
                             }
 
                         });

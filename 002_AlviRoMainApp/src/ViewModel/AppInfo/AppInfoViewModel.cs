@@ -54,7 +54,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
         public string AppIconPath
         {
             get
-            { return (appIconPath.StartsWith("http") ? "" : "http://wp.appstore.example") + appIconPath; }
+            { return (appIconPath == null || appIconPath.StartsWith("http") ? "" : "http://wp.appstore.example") + appIconPath; }
             set { appIconPath = value; }
         }
         
@@ -380,7 +380,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
                     if (attr != null)
                     {
                         prop.SetValue(this, root.Element(attr.XmlName).Value, null);
-                        RaisePropertyChanged(attr.XmlName);
+                        RaisePropertyChanged(prop.Name);
                     }
                 }
 

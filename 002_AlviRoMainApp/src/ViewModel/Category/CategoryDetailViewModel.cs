@@ -277,8 +277,8 @@ namespace AlviRo.MainApp.ViewModel.Category
         }
 
         /// <summary>
-        /// Only asks for the next page while the last page was full. Nothing stops a second request
-        /// going out before the first one returns.
+        /// Only asks for the next page while the last page was full and no page of that list is
+        /// still on its way.
         /// </summary>
         public void LoadNextPage(CategoryDetailType type)
         {
@@ -286,22 +286,25 @@ namespace AlviRo.MainApp.ViewModel.Category
             {
 
                 case CategoryDetailType.LATEST:
-                    if (latestNextExist)
+                    if (latestNextExist && !Latestloading)
                     {
+                        Latestloading = true;
                         latestDownloader.Page += 1;
                         latestDownloader.DownloadApplicationInfoListAsync();
                     }
                     break;
                 case CategoryDetailType.HOT:
-                    if (hotNextExist)
+                    if (hotNextExist && !Hotloading)
                     {
+                        Hotloading = true;
                         hotDownloader.Page += 1;
                         hotDownloader.DownloadApplicationInfoListAsync();
                     }
                     break;
                 case CategoryDetailType.RECOMMEND:
-                    if (recommendNextExist)
+                    if (recommendNextExist && !Recommendloading)
                     {
+                        Recommendloading = true;
                         recommendDownloader.Page += 1;
                         recommendDownloader.DownloadApplicationInfoListAsync();
                     }

@@ -141,8 +141,9 @@ namespace AlviRo.MainApp.ViewModel.Category
         void wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             IsLoading = false;
-            // Network errors and empty responses are treated the same: no list is shown and no
-            // error is reported.
+            // Network errors and empty responses both show no list; a network error is reported.
+            if (e.Error != null)
+                ExceptionHelper.ProcessException(e.Error);
             string data = e.Error == null ? e.Result : null;
             if (string.IsNullOrEmpty(data))
             {

@@ -57,10 +57,11 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                     _loadSoftware = new RelayCommand<ExtendListBox>((p) =>
                         {
 
-                            // ListType starts as Total and is never assigned in this class, so
-                            // this guard only stops a reload if something else sets it.
+                            // ListType starts as UNKOWN and is set by each switch, so picking the
+                            // shown type again does not reload it.
                             if (ListType == SoftType.SOFT)
                                 return;
+                            ListType = SoftType.SOFT;
 
                             // The list is cleared before restarting at page 1 so items from the
                             // other category don't stay above the new ones.
@@ -93,6 +94,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                     {
                         if (ListType == SoftType.GAME)
                             return;
+                        ListType = SoftType.GAME;
                         ApplicationList.Clear();
                         LoadingNext = true;
                         dataDownloader.CategoryEnAbbr = "game";
@@ -366,10 +368,14 @@ namespace AlviRo.MainApp.ViewModel.MainPage
             this.iconLoader.AddNeedDownload(list);
 
             // Chains requests until page 3, so the first load fetches pages 1 to 3 in a row; later
-            // pages need LoadNext.
+            // pages need LoadNext. The loading state ends with the last page of the chain.
             if (this.dataDownloader.Page < 3)
             {
                 this.LoadData(this.dataDownloader.Page + 1);
+            }
+            else
+            {
+                this.LoadingNext = false;
             }
         }
 

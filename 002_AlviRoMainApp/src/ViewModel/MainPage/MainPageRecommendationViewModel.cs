@@ -285,7 +285,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                 if (UtilityHelper.VersionCompare(currentAppVersion, newAppVersion))
                 {
                     IsolatedStorageSettingsHelper.SetValue("AppVersionNotify", true);
-                    if (MessageBox.Show("程序已有最新版本，是否更新？") == MessageBoxResult.OK)
+                    if (MessageBox.Show("程序已有最新版本，是否更新？", "系统", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
                         var web = new WebBrowserTask();
                         web.URL = "http://wp.appstore.example/client/";

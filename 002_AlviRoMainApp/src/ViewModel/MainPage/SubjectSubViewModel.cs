@@ -44,13 +44,13 @@ namespace AlviRo.MainApp.ViewModel.MainPage
         {
             get
             {
-                // LoadingNext is set after LoadNextPage, so it turns true even when no request was
-                // started because there are no more pages.
+                // LoadingNext takes the state LoadNextPage left, so it stays false when no request
+                // was started because there are no more pages.
                 return _loadNext ?? (_loadNext =
                     new RelayCommand(() =>
                                      {
                                          LoadNextPage();
-                                         LoadingNext = true;
+                                         LoadingNext = _loadingNext;
                                      }));
             }
 

@@ -304,7 +304,7 @@ namespace AlviRo.MainApp.Views.AppInfo
 
         private void DoCommend_Click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(new Uri("/Views/AppInfo/CommentAndShare.xaml?type=DoComment&id=" + dataContext.AppId + "&name=" + dataContext.AppName+"&category="+dataContext.CategoryEnAbbr+"&enName="+dataContext.AppEnName, UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Views/AppInfo/CommentAndShare.xaml?type=DoComment&id=" + dataContext.AppId + "&name=" + HttpUtility.UrlEncode(dataContext.AppName)+"&category="+dataContext.CategoryEnAbbr+"&enName="+HttpUtility.UrlEncode(dataContext.AppEnName), UriKind.Relative));
         }
 
         void CommentList_Refresh(object sender, EventArgs e)
@@ -316,7 +316,7 @@ namespace AlviRo.MainApp.Views.AppInfo
 
         private void DoShare_Click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(new Uri("/Views/AppInfo/CommentAndShare.xaml?type=DoShare&id=" + dataContext.AppId+"&name="+dataContext.AppName+"&category="+dataContext.CategoryEnAbbr+"&enName="+dataContext.AppEnName, UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Views/AppInfo/CommentAndShare.xaml?type=DoShare&id=" + dataContext.AppId+"&name="+HttpUtility.UrlEncode(dataContext.AppName)+"&category="+dataContext.CategoryEnAbbr+"&enName="+HttpUtility.UrlEncode(dataContext.AppEnName), UriKind.Relative));
         }
 
         private void ScreenShotList_SelectionItemChanged(object sender, EventArgs e)

@@ -67,7 +67,7 @@ namespace AlviRo.MainApp.Views.Controls
         {
             var appInfo = DataContext as ApplicationInfo;
             // No type is passed here, so CommentAndShare opens on its comment item.
-            NavigationHelper.Navigation(new Uri("/Views/AppInfo/CommentAndShare.xaml?id=" + appInfo.AppId+"&name="+appInfo.AppName, UriKind.Relative));  
+            NavigationHelper.Navigation(new Uri("/Views/AppInfo/CommentAndShare.xaml?id=" + appInfo.AppId+"&name="+System.Net.HttpUtility.UrlEncode(appInfo.AppName), UriKind.Relative));  
         }
 
         private void Share_Click(object sender, RoutedEventArgs e)

@@ -31,8 +31,8 @@ namespace AlviRo.MainApp.Views.Controls
             DependencyPropertyChangedEventArgs e)
         {
             SearchBar _sb = (SearchBar)o;
-            _sb.KeyWords.Text = e.NewValue.ToString();
-            if (!e.NewValue.ToString().Equals(""))
+            _sb.KeyWords.Text = Convert.ToString(e.NewValue);
+            if (!Convert.ToString(e.NewValue).Equals(""))
                 _sb.CancelSearch.Visibility = Visibility.Visible;
         }
 

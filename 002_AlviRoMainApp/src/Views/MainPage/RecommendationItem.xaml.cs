@@ -189,8 +189,11 @@ namespace AlviRo.MainApp.Views.MainPage
 
         public void NextTopics()
         {
-            // The timer is stopped before the guards, so a manual Next can't have a second advance
-            // waiting behind it.
+            // Before the pictures have come there is no timer and nothing to rotate. The timer is
+            // stopped before the guards, so a manual Next can't have a second advance waiting
+            // behind it.
+            if (timer == null)
+                return;
             timer.Stop();
 
             if (this.ItemCount == 0 || playingStoryboard)
