@@ -120,7 +120,7 @@ namespace AlviRo.Tests
 
         /// <summary>
         /// type=freedown opens on the downloads; a portrait screenshot is not turned; a 115 share address is
-        /// resolved to the file's direct address, and Back while it resolves leaves it silent.
+        /// resolved to the file's direct address (one that can't be reached ends in a message), and Back while it resolves leaves it silent.
         /// </summary>
         [Fact]
         public void PortraitAppFreeDownloadAndShareLink()
@@ -140,6 +140,8 @@ namespace AlviRo.Tests
             var share = addresses.Items.Cast<VersionAddress>().Single(a => a.DownloadUrl == "http://115.com/file/p3n8q1");
             Assert.Equal("http://wp.appstore.example/file/203_1.3.3.xap", Next("browser", () => Device.Choose(addresses, share)));
             Assert.Contains(PhoneRun.Store.Requests, r => r.StartsWith("115.com/?ct=pickcode&ac=download&pickcode=p3n8q1"));
+            using (new DeadHost("115.com"))
+                Assert.Equal("无法取得下载地址", Next("message", () => Device.Choose(addresses, share)));
 
             var browsed = Screen.Shown("browser").Count();
             Do(() => { Device.Choose(addresses, share); Device.Back(); });

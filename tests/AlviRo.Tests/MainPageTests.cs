@@ -87,9 +87,10 @@ namespace AlviRo.Tests
             PhoneRun.WaitFor(() => Screen.Last("navigate") == "/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + shown.ID, "the banner's app");
             PhoneRun.Home();
 
-            // A banner swiped before its pictures have come stays put, then shows them.
+            // A banner swiped or turned back before its pictures have come stays put, then shows them.
             RecommendationItem early = null;
-            PhoneRun.Do(() => { early = new RecommendationItem(); early.SetMarqueeItem(viewModel.MarqueeList); Device.Drag(PhoneRun.Named<Grid>("LayoutRoot", early), 0, -100); });
+            PhoneRun.Do(() => { early = new RecommendationItem(); early.SetMarqueeItem(viewModel.MarqueeList); Device.Drag(PhoneRun.Named<Grid>("LayoutRoot", early), 0, -100);
+                Device.Tap(PhoneRun.Named<Image>("PrevAd", early)); });
             PhoneRun.WaitFor(() => PhoneRun.Named<Canvas>("ItemContainer", early).Children.Count == viewModel.MarqueeList.Count, "the swiped banner's pictures");
         }
 

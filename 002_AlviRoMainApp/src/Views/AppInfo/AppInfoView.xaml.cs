@@ -262,7 +262,7 @@ namespace AlviRo.MainApp.Views.AppInfo
             Dispatcher.BeginInvoke(() =>
             {
                 OneFive oneFive = sender as OneFive;
-                if (oneFive.DownloadUrl.Length == 0)
+                if (string.IsNullOrEmpty(oneFive.DownloadUrl))
                 {
                     MessageBox.Show("无法取得下载地址");
                     return;

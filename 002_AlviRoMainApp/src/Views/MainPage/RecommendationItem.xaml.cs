@@ -247,6 +247,9 @@ namespace AlviRo.MainApp.Views.MainPage
 
         public void PrevTopics()
         {
+            // Before the pictures have come there is no timer and nothing to rotate.
+            if (timer == null)
+                return;
             timer.Stop();
 
             if (this.ItemCount == 0 || playingStoryboard)
