@@ -46,11 +46,11 @@ namespace AlviRo.Model
         /// <summary>
         /// Collapsed until a non-empty description is set.
         /// </summary>
-        private Visibility myVar = Visibility.Collapsed;
+        private Visibility _VersionDescriptionVisibility = Visibility.Collapsed;
         public Visibility VersionDescriptionVisibility
         {
-            get { return myVar; }
-            set { myVar = value; }
+            get { return _VersionDescriptionVisibility; }
+            set { _VersionDescriptionVisibility = value; }
         }
     }
 }
