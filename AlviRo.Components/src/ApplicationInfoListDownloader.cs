@@ -89,9 +89,7 @@ namespace AlviRo.Components
                 return;
             }
 
-            string result = e.Result;
-
-            using (var reader = new StringReader(result))
+            using (var reader = new StringReader(e.Result))
             {
                 XDocument doc = XDocument.Load(reader);
                 XElement xele = doc.Root;

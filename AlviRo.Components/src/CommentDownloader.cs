@@ -62,8 +62,7 @@ namespace AlviRo.Components
                 return;
             }
           
-            var str = e.Result;
-            using (TextReader reader = new StringReader(str))
+            using (TextReader reader = new StringReader(e.Result))
             {
                 XDocument doc = XDocument.Load(reader);
                 XElement root = doc.Root;

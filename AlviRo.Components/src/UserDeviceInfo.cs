@@ -60,44 +60,37 @@ namespace AlviRo.Components
 
         public static string GetDeviceManufacturer()
         {
-            string str = DeviceExtendedProperties.GetValue("DeviceManufacturer").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("DeviceManufacturer").ToString();
         }
 
         public static string GetApplicationCurrentMemoryUsage()
         {
-            string str = DeviceExtendedProperties.GetValue("ApplicationCurrentMemoryUsage").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("ApplicationCurrentMemoryUsage").ToString();
         }
 
         public static string GetDeviceName()
         {
-            string str = DeviceExtendedProperties.GetValue("DeviceName").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("DeviceName").ToString();
         }
 
         public static string GetDeviceFirmwareVersion()
         {
-            string str = DeviceExtendedProperties.GetValue("DeviceFirmwareVersion").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("DeviceFirmwareVersion").ToString();
         }
 
         public static string GetDeviceHardwareVersion()
         {
-            string str = DeviceExtendedProperties.GetValue("DeviceHardwareVersion").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("DeviceHardwareVersion").ToString();
         }
 
         public static string GetDeviceTotalMemory()
         {
-            string str = DeviceExtendedProperties.GetValue("DeviceTotalMemory").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("DeviceTotalMemory").ToString();
         }
 
         public static string GetApplicationPeakMemoryUsage()
         {
-            string str = DeviceExtendedProperties.GetValue("ApplicationPeakMemoryUsage").ToString();
-            return str;
+            return DeviceExtendedProperties.GetValue("ApplicationPeakMemoryUsage").ToString();
         }
 
 

@@ -19,9 +19,7 @@ namespace AlviRo.Components
             // Both strings go through the same packing over the same number of parts, the shorter
             // one counting its missing parts as 0, so the result depends only on the packed integers.
             int parts = Math.Max(v1.Split('.').Length, v2.Split('.').Length);
-            int iv1 = VersionToInt(v1, parts);
-            int iv2 = VersionToInt(v2, parts);
-            return iv1 > iv2;
+            return VersionToInt(v1, parts) > VersionToInt(v2, parts);
         }
         /// <summary>
         /// 转换版本为Int

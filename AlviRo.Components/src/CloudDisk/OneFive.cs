@@ -89,8 +89,7 @@ namespace AlviRo.Components.CloudDisk
             string[] urls = AlviRo.Components.RegHelper.GetMatch(nh.Result, "\"url\":\"([^\"]*)\"", 1);
             if (urls.Length > 0)
             {
-                string url = urls[0];
-                DownloadUrl = url.Replace("\\", "");
+                DownloadUrl = urls[0].Replace("\\", "");
                 if (EventHelper.EventExist(Success))
                 {
                     Success(this, System.EventArgs.Empty);
