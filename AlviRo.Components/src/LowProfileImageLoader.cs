@@ -298,10 +298,7 @@ namespace AlviRo.Components
             {
                  res = "Icon/Unknow/";
              
-                string time = path.Split('#')[1];
-
-                time.Split('_');
-                res += time;
+                res += path.Split('#')[1];
                
             }
             else
