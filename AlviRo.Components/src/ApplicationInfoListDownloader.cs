@@ -51,7 +51,7 @@ namespace AlviRo.Components
         public int Page { get; set; }
 
 
-        private int recodeCount;
+        private int recordCount;
         public event EventHandler OnDataDownloaded;
 
         public ApplicationInfoListDownloader()
@@ -75,7 +75,7 @@ namespace AlviRo.Components
 
         void client_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            // On error, handlers still get an empty list, and recodeCount keeps its previous
+            // On error, handlers still get an empty list, and recordCount keeps its previous
             // value.
             if (e.Error != null)
             {
@@ -96,7 +96,7 @@ namespace AlviRo.Components
 
                 // RowNumber is the total row count across all pages, which ExistNextPage relies
                 // on.
-                recodeCount = System.Convert.ToInt32(xele.Element("RowNumber").Value);
+                recordCount = System.Convert.ToInt32(xele.Element("RowNumber").Value);
 
                 // Each Item needs every listed child element, and AppSize and DownCount must parse
                 // as Int32.
@@ -132,7 +132,7 @@ namespace AlviRo.Components
         /// </summary>
         public bool ExistNextPage()
         {
-            return (recodeCount > 10 * Page);
+            return (recordCount > 10 * Page);
         }
 
     }

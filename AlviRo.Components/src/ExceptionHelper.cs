@@ -24,7 +24,7 @@ namespace AlviRo.Components
                 }
 
             }
-            NetHelper netHanlder = new NetHelper();
+            NetHelper netHelper = new NetHelper();
             List<KeyValuePair<string, string>> p = new List<KeyValuePair<string, string>>();
 
             p.Add(new KeyValuePair<string, string>("a", "add"));
@@ -32,7 +32,7 @@ namespace AlviRo.Components
             // ex must not be null; the message and stack are sent percent-encoded as one value.
             p.Add(new KeyValuePair<string, string>("em", UrlEncode(ex.Message + ex.StackTrace)));
             p.Add(new KeyValuePair<string, string>("dc", UserDeviceInfo.GetDeviceUniqueId()));
-            netHanlder.BeginRequest("http://wp.appmarket.example/api/ErrorMessage.aspx", p, null);
+            netHelper.BeginRequest("http://wp.appmarket.example/api/ErrorMessage.aspx", p, null);
         }
 
         /// <summary>

@@ -62,11 +62,11 @@ namespace AlviRo.Components
             Completed = true;
         }
         
-        public ImageDownloader(Subject app)
+        public ImageDownloader(Subject subject)
             : this()
         {
-            this.subject = app;
-            picPath = app.SubjectIconPath;
+            this.subject = subject;
+            picPath = subject.SubjectIconPath;
         }
         public void ProcessDownload(ApplicationInfo app)
         {
@@ -76,11 +76,11 @@ namespace AlviRo.Components
             ProcessDownload();
         }
 
-        public void ProcessDownload(Subject app)
+        public void ProcessDownload(Subject subject)
         {
-            this.subject = app;
+            this.subject = subject;
             this.app = null;
-            picPath = app.SubjectIconPath;
+            picPath = subject.SubjectIconPath;
             ProcessDownload();
         }
 

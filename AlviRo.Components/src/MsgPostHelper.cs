@@ -71,13 +71,13 @@ namespace AlviRo.Components
             // Runs on a background thread; subscribers receive the response text as sender and
             // must switch to the UI thread themselves. An error status or a failed network hands
             // on an empty text.
-            var s = string.Empty;
+            var responseText = string.Empty;
             try
             {
                 using (var response = (HttpWebResponse)request.EndGetResponse(asyncRes))
                 using (var sr = new StreamReader(response.GetResponseStream()))
                 {
-                    s = sr.ReadToEnd();
+                    responseText = sr.ReadToEnd();
                 }
             }
             catch (WebException)
@@ -86,7 +86,7 @@ namespace AlviRo.Components
 
             if (EventHelper.EventExist(OnCallBack))
             {
-                OnCallBack(s, EventArgs.Empty);
+                OnCallBack(responseText, EventArgs.Empty);
             }
         }
     }

@@ -43,9 +43,9 @@ namespace AlviRo.Components
             if (!downloader.Completed || lists.Count == 0) return;
 
             // Subjects are taken in the order they were added.
-            Subject app=lists[0];
+            Subject subject=lists[0];
             lists.RemoveAt(0);
-            downloader.ProcessDownload(app);
+            downloader.ProcessDownload(subject);
         }
 
         void downloader_ImageDownloaded(object sender, System.EventArgs e)

@@ -11,7 +11,7 @@ namespace AlviRo.Components
         public static string GetUserID()
         {
             object Anid = new object();
-            string Anid2 = "";
+            string userId = "";
 
             if (UserExtendedProperties.TryGetValue("ANID", out Anid))
             {
@@ -19,12 +19,12 @@ namespace AlviRo.Components
                 {
                     return string.Empty;
                 }
-                Anid2 = Anid as string;
+                userId = Anid as string;
                 // A value that is not a string makes the cast give null and Substring throw.
-                Anid2 = Anid2.Substring(2, 32);
+                userId = userId.Substring(2, 32);
             }
 
-            return Anid2;
+            return userId;
         }
 
         /// <summary>
@@ -35,22 +35,22 @@ namespace AlviRo.Components
         {
             byte[] id = DeviceExtendedProperties.GetValue("DeviceUniqueId") as byte[];
 
-            string temp1 = "";
+            string digits = "";
             string result = "";
 
             // Throws if the platform returns no DeviceUniqueId byte array.
-            foreach (byte temp in id)
+            foreach (byte b in id)
             {
-                temp1 = temp.ToString();
-                if (1 == temp1.Length)
+                digits = b.ToString();
+                if (1 == digits.Length)
                 {
-                    temp1 = "00" + temp1;
+                    digits = "00" + digits;
                 }
-                else if (2 == temp1.Length)
+                else if (2 == digits.Length)
                 {
-                    temp1 = "0" + temp1;
+                    digits = "0" + digits;
                 }
-                result = result + temp1;
+                result = result + digits;
 
             }
 

@@ -31,15 +31,15 @@ namespace AlviRo.Components
             // A null string throws here, and a part that is not a number makes Convert.ToInt32
             // throw FormatException.
             string[] va = v.Split('.');
-            int i = 0;
+            int packed = 0;
             for (int j = 0; j < parts; j++)
             {
                 // Each part multiplies the running total by 101 and then adds the part. For
                 // example, "1.1" gives 1, then 1 + 100 + 1 = 102.
-                i += i * 100 + (j < va.Length ? System.Convert.ToInt32(va[j]) : 0);
+                packed += packed * 100 + (j < va.Length ? System.Convert.ToInt32(va[j]) : 0);
             }
 
-            return i;
+            return packed;
         }
     }
 
@@ -52,20 +52,20 @@ namespace AlviRo.Components
 
         public static void CreateDirectory(string path, bool pathContainsFileName = false)
         {
-            string dic = path;
+            string directory = path;
             if (pathContainsFileName)
             {
                 // This keeps the text before the last "/". A path with no "/" makes LastIndexOf
                 // return -1, and Substring then throws.
-                dic = path.Substring(0, path.LastIndexOf("/"));
+                directory = path.Substring(0, path.LastIndexOf("/"));
             }
             // An existing directory is left alone, so calling this again for the same path is
             // harmless.
-            if (isf.DirectoryExists(dic))
+            if (isf.DirectoryExists(directory))
             {
                 return;
             }
-            isf.CreateDirectory(dic);
+            isf.CreateDirectory(directory);
         }
 
         public static System.IO.IsolatedStorage.IsolatedStorageFileStream CreateFile(string file)
