@@ -145,15 +145,15 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
         {
             get 
             {
-                double tmpSize =this.appSize/1024/1024;//转化为M
+                double sizeInMB =this.appSize/1024/1024;//转化为M
 
-                if (tmpSize<1)
+                if (sizeInMB<1)
                 {
                     return " < 1M";
                 }
 
                 //保留一位小数
-                return Math.Round(tmpSize,1).ToString();
+                return Math.Round(sizeInMB,1).ToString();
             }
             set { 
                 appSize =string.IsNullOrEmpty(value)?0:Convert.ToDouble(value); }//byte

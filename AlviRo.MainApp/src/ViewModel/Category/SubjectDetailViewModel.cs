@@ -159,7 +159,7 @@ namespace AlviRo.MainApp.ViewModel.Category
 
                 foreach (var group in groups)
                 {              
-                    string GroupName = group.Element("GroupName").Value;
+                    string groupName = group.Element("GroupName").Value;
                     // Every child element listed here must exist in each Item; a missing one, or a
                     // non-numeric AppSize or DownCount, throws and stops the parse.
                     List<ApplicationInfo> applist = group.Elements("Item").Select(c => new ApplicationInfo()
@@ -176,7 +176,7 @@ namespace AlviRo.MainApp.ViewModel.Category
                         EditTime = c.Element("EditTime").Value,
                         AddTime = c.Element("AddTime").Value,
                         DownCount = Convert.ToInt32(c.Element("DownCount").Value),
-                        GroupName = GroupName
+                        GroupName = groupName
                     }).ToList();
 
                     applications.AddRange(applist);

@@ -272,17 +272,17 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
                 //处理 新版本
                 var appConfigMgr = new AppConfigMgr();
-                var newAppVersion = appConfigMgr["Version"];
+                var installedVersion = appConfigMgr["Version"];
 
 
-                // Reads back the server version just stored, so currentAppVersion is the version
+                // Reads back the server version just stored, so serverVersion is the version
                 // the service advertises.
-                var currentAppVersion = IsolatedStorageSettingsHelper.GetValue("AppVersion").ToString();
+                var serverVersion = IsolatedStorageSettingsHelper.GetValue("AppVersion").ToString();
 
                 // Compares the advertised version with the one in the app's own configuration;
                 // when it reports a newer version, a flag is stored and the user is offered the
                 // download page.
-                if (UtilityHelper.VersionCompare(currentAppVersion, newAppVersion))
+                if (UtilityHelper.VersionCompare(serverVersion, installedVersion))
                 {
                     IsolatedStorageSettingsHelper.SetValue("AppVersionNotify", true);
                     if (MessageBox.Show("程序已有最新版本，是否更新？", "系统", MessageBoxButton.OKCancel) == MessageBoxResult.OK)

@@ -152,17 +152,17 @@ namespace AlviRo.MainApp.ViewModel.MainPage
             }
             // page is advanced only on success, so after an error the same page is requested
             // again.
-            var separateSubjectsToNewAndOld = XMLParser.ParseSubject(e.Result);
+            var pageSubjects = XMLParser.ParseSubject(e.Result);
             page++;
             LoadingNext = false;
 
             // Full pages hold 10 subjects; a shorter page, including an empty one, marks the end.
-            nextExist = separateSubjectsToNewAndOld.Count == 10;
-            foreach (var subject in separateSubjectsToNewAndOld)
+            nextExist = pageSubjects.Count == 10;
+            foreach (var subject in pageSubjects)
             {
                 Subjects.Add(subject);
             }
-            _subjectIconDownloader.AddNeedDownload(separateSubjectsToNewAndOld);
+            _subjectIconDownloader.AddNeedDownload(pageSubjects);
         }
 
         public void LoadNextPage()
