@@ -21,8 +21,8 @@ namespace AlviRo.MainApp.ViewModel.More
         private ApplicationInfoListDownloader gameDownloader;
         private ApplicationInfoListDownloader softDownloader;
 
-        private ObservableCollection<ApplicationInfo> sapplicationList;
-        private ObservableCollection<ApplicationInfo> gapplicationList;
+        private ObservableCollection<ApplicationInfo> softList;
+        private ObservableCollection<ApplicationInfo> gameList;
         private bool inited;
         /// <summary>
         /// True while a software page request is outstanding; LoadNext refuses to start another
@@ -130,11 +130,11 @@ namespace AlviRo.MainApp.ViewModel.More
         {
             get
             {
-                return this.sapplicationList ?? (this.sapplicationList = new ObservableCollection<ApplicationInfo>());
+                return this.softList ?? (this.softList = new ObservableCollection<ApplicationInfo>());
             }
             set
             {
-                this.sapplicationList = value;
+                this.softList = value;
 
                 this.RaisePropertyChanged("SoftList");
             }
@@ -144,11 +144,11 @@ namespace AlviRo.MainApp.ViewModel.More
         {
             get
             {
-                return this.gapplicationList ?? (this.gapplicationList = new ObservableCollection<ApplicationInfo>());
+                return this.gameList ?? (this.gameList = new ObservableCollection<ApplicationInfo>());
             }
             set
             {
-                this.gapplicationList = value;
+                this.gameList = value;
 
                 this.RaisePropertyChanged("GameList");
             }
