@@ -165,9 +165,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
         public string AppSizeDescription
         {
             get {
-                var result = Math.Round(appSize / 1024 / 1024, 2).ToString() + "M"; ;
-
-                return result;
+                return Math.Round(appSize / 1024 / 1024, 2).ToString() + "M";
             }
         }
 

@@ -117,8 +117,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
                 ExceptionHelper.ProcessException(e.Error);
                 return;
             }
-            var result = e.Result;
-            using (TextReader tr = new StringReader(result))
+            using (TextReader tr = new StringReader(e.Result))
             {
                 XDocument doc = XDocument.Load(tr);
                 XElement root = doc.Root;

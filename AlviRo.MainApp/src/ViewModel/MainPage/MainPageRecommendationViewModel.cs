@@ -77,9 +77,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
         {
             var wc = new WebClient();
 
-            var url = "http://wp.appstore.example/api/adview.aspx";
-
-            wc.DownloadStringAsync(new Uri(url));
+            wc.DownloadStringAsync(new Uri("http://wp.appstore.example/api/adview.aspx"));
 
             // The handler is attached after the request starts; this relies on completion being
             // raised asynchronously after this method returns.
@@ -204,9 +202,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
             //下载数据
 
-            var result = e.Result;
-
-            using (TextReader reader = new StringReader(result))
+            using (TextReader reader = new StringReader(e.Result))
             {
                 // Every listed child element must exist in each Item; a missing one makes Value
                 // throw, and AppSize or DownCount that are not integers make Convert throw.
