@@ -386,7 +386,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
                 {
                     this.Screen =
                         (from c in root.Descendants("ScreenPath")
-                        select ((c.Value.ToString().Contains("http") == true) ? "" : "http://wp.appstore.example") + c.Value).ToList();
+                        select (c.Value.Contains("http") ? "" : "http://wp.appstore.example") + c.Value).ToList();
                 }
                 else
                 {
@@ -408,7 +408,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
                 if (commentDownloader == null)
                 {
                     commentDownloader = new CommentDownloader(this.AppId);
-                    commentDownloader.OnDataDownloaded += new EventHandler(commentDownloader_OnDataDownloaded); ;
+                    commentDownloader.OnDataDownloaded += new EventHandler(commentDownloader_OnDataDownloaded);
                 }
 
                 OnDataLoaded(null, EventArgs.Empty);
