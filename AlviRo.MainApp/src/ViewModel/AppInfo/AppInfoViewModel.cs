@@ -145,15 +145,15 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
         {
             get 
             {
-                double tmpSize =this.appSize/1024/1024;//转化为M
+                double sizeInMB =this.appSize/1024/1024;//转化为M
 
-                if (tmpSize<1)
+                if (sizeInMB<1)
                 {
                     return " < 1M";
                 }
 
                 //保留一位小数
-                return Math.Round(tmpSize,1).ToString();
+                return Math.Round(sizeInMB,1).ToString();
             }
             set { 
                 appSize =string.IsNullOrEmpty(value)?0:Convert.ToDouble(value); }//byte
@@ -165,9 +165,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
         public string AppSizeDescription
         {
             get {
-                var result = Math.Round(appSize / 1024 / 1024, 2).ToString() + "M"; ;
-
-                return result;
+                return Math.Round(appSize / 1024 / 1024, 2).ToString() + "M";
             }
         }
 
@@ -388,7 +386,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
                 {
                     this.Screen =
                         (from c in root.Descendants("ScreenPath")
-                        select ((c.Value.ToString().Contains("http") == true) ? "" : "http://wp.appstore.example") + c.Value).ToList();
+                        select (c.Value.Contains("http") ? "" : "http://wp.appstore.example") + c.Value).ToList();
                 }
                 else
                 {
@@ -410,7 +408,7 @@ namespace AlviRo.MainApp.ViewModel.AppInfo
                 if (commentDownloader == null)
                 {
                     commentDownloader = new CommentDownloader(this.AppId);
-                    commentDownloader.OnDataDownloaded += new EventHandler(commentDownloader_OnDataDownloaded); ;
+                    commentDownloader.OnDataDownloaded += new EventHandler(commentDownloader_OnDataDownloaded);
                 }
 
                 OnDataLoaded(null, EventArgs.Empty);

@@ -77,9 +77,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
         {
             var wc = new WebClient();
 
-            var url = "http://wp.appstore.example/api/adview.aspx";
-
-            wc.DownloadStringAsync(new Uri(url));
+            wc.DownloadStringAsync(new Uri("http://wp.appstore.example/api/adview.aspx"));
 
             // The handler is attached after the request starts; this relies on completion being
             // raised asynchronously after this method returns.
@@ -204,9 +202,7 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
             //下载数据
 
-            var result = e.Result;
-
-            using (TextReader reader = new StringReader(result))
+            using (TextReader reader = new StringReader(e.Result))
             {
                 // Every listed child element must exist in each Item; a missing one makes Value
                 // throw, and AppSize or DownCount that are not integers make Convert throw.
@@ -272,17 +268,17 @@ namespace AlviRo.MainApp.ViewModel.MainPage
 
                 //处理 新版本
                 var appConfigMgr = new AppConfigMgr();
-                var newAppVersion = appConfigMgr["Version"];
+                var installedVersion = appConfigMgr["Version"];
 
 
-                // Reads back the server version just stored, so currentAppVersion is the version
+                // Reads back the server version just stored, so serverVersion is the version
                 // the service advertises.
-                var currentAppVersion = IsolatedStorageSettingsHelper.GetValue("AppVersion").ToString();
+                var serverVersion = IsolatedStorageSettingsHelper.GetValue("AppVersion").ToString();
 
                 // Compares the advertised version with the one in the app's own configuration;
                 // when it reports a newer version, a flag is stored and the user is offered the
                 // download page.
-                if (UtilityHelper.VersionCompare(currentAppVersion, newAppVersion))
+                if (UtilityHelper.VersionCompare(serverVersion, installedVersion))
                 {
                     IsolatedStorageSettingsHelper.SetValue("AppVersionNotify", true);
                     if (MessageBox.Show("程序已有最新版本，是否更新？", "系统", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
