@@ -224,8 +224,7 @@ namespace AlviRo.MainApp.Views.Controls
                 {
                    
                     {
-                        ScrollBar sbar = item as ScrollBar;
-                        if (sbar.Orientation == Orientation.Vertical)
+                        if (item.Orientation == Orientation.Vertical)
                         {
                             scrollBar = item;
                             scrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(scrollBar_ValueChanged);                            
