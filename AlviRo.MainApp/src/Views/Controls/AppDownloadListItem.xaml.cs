@@ -98,8 +98,7 @@ namespace AlviRo.MainApp.Views.Controls
 				Loading2.Visibility = System.Windows.Visibility.Collapsed;
 				return;
 			}
-			var result = e.Result;
-			using (TextReader tr = new StringReader(result))
+			using (TextReader tr = new StringReader(e.Result))
 			{
 				XDocument doc = XDocument.Load(tr);
 				XElement root = doc.Root;

@@ -59,8 +59,7 @@ namespace AlviRo.MainApp.Views.Controls
             // The id is stored in settings as well as in the query string. App clears this key on
             // exit.
             IsolatedStorageSettingsHelper.SetValue("AppDetailId", appInfo.AppId);
-            var action = "freedown";
-            NavigationHelper.Navigation(new Uri("/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + appInfo.AppId + "&type="+action, UriKind.Relative));
+            NavigationHelper.Navigation(new Uri("/Views/AppInfo/AppInfoView.xaml?AppDetailId=" + appInfo.AppId + "&type=freedown", UriKind.Relative));
         }
 
         private void CommentShare_Click(object sender, RoutedEventArgs e)

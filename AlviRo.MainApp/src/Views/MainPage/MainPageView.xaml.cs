@@ -78,10 +78,9 @@ namespace AlviRo.MainApp.Views.MainPage
 
                 string type = string.Empty;
 
-                System.Collections.Generic.IDictionary<string, string> mydic = this.NavigationContext.QueryString;
                 // TryGetValue leaves type null when the key is absent, which IsNullOrEmpty
                 // handles.
-                mydic.TryGetValue("Type",out type);
+                this.NavigationContext.QueryString.TryGetValue("Type",out type);
                 if (!string.IsNullOrEmpty(type))
                 {
                     SetPanoramaContainerSelected(type);
