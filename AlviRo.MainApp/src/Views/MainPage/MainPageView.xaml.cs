@@ -96,11 +96,11 @@ namespace AlviRo.MainApp.Views.MainPage
             }
             else
             { 
-                    var tmpResult = IsolatedStorageSettingsHelper.GetValue("MainPageViewPort");
+                    var viewPort = IsolatedStorageSettingsHelper.GetValue("MainPageViewPort");
 
-                    if (tmpResult != null)
+                    if (viewPort != null)
                     {
-                        string type = tmpResult.ToString();
+                        string type = viewPort.ToString();
 
                         SetPanoramaContainerSelected(type);
 
