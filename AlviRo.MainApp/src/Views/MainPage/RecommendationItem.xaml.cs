@@ -114,7 +114,7 @@ namespace AlviRo.MainApp.Views.MainPage
 
             var img = this.ItemContainer.Children[ItemCount - 1] as Image;
 
-            Storyboard scrollAnimation2 = new Storyboard();
+            Storyboard fadeAnimation = new Storyboard();
 
             DoubleAnimation da = new DoubleAnimation();
             da.From = 1.0;
@@ -122,12 +122,12 @@ namespace AlviRo.MainApp.Views.MainPage
             da.Duration = TimeSpan.FromSeconds(0.8);
             Storyboard.SetTarget(da, img);
             Storyboard.SetTargetProperty(da, new PropertyPath("Opacity"));
-            scrollAnimation2.Children.Add(da);
+            fadeAnimation.Children.Add(da);
 
-            scrollAnimation2.Begin();
+            fadeAnimation.Begin();
             // Every rotation creates a new storyboard, so this handler is attached once per
             // animation.
-            scrollAnimation2.Completed += new EventHandler(sb_Completed);
+            fadeAnimation.Completed += new EventHandler(sb_Completed);
 
             // Stops a new rotation from starting before this fade finishes and the children are
             // rearranged.
@@ -201,7 +201,7 @@ namespace AlviRo.MainApp.Views.MainPage
 
             var img = this.ItemContainer.Children[ItemCount - 1] as Image;
 
-            Storyboard scrollAnimation2 = new Storyboard();
+            Storyboard fadeAnimation = new Storyboard();
 
             DoubleAnimation da = new DoubleAnimation();
             da.From = 1.0;
@@ -209,10 +209,10 @@ namespace AlviRo.MainApp.Views.MainPage
             da.Duration = TimeSpan.FromSeconds(0.8);
             Storyboard.SetTarget(da, img);
             Storyboard.SetTargetProperty(da, new PropertyPath("Opacity"));
-            scrollAnimation2.Children.Add(da);
+            fadeAnimation.Children.Add(da);
 
-            scrollAnimation2.Begin();
-            scrollAnimation2.Completed += new EventHandler(sb_Completed);
+            fadeAnimation.Begin();
+            fadeAnimation.Completed += new EventHandler(sb_Completed);
 
             this.playingStoryboard = true;
 
@@ -229,13 +229,13 @@ namespace AlviRo.MainApp.Views.MainPage
                 timer = new Storyboard();
                 timer.Completed += new EventHandler(timer_Completed);
 
-                DoubleAnimation staDx = new DoubleAnimation();
-                staDx.From = 1.0;
-                staDx.To = 1.0;
-                staDx.Duration = TimeSpan.FromSeconds(4);
-                Storyboard.SetTarget(staDx, this.ItemContainer);
-                Storyboard.SetTargetProperty(staDx, new PropertyPath("Opacity"));
-                timer.Children.Add(staDx);
+                DoubleAnimation delayAnimation = new DoubleAnimation();
+                delayAnimation.From = 1.0;
+                delayAnimation.To = 1.0;
+                delayAnimation.Duration = TimeSpan.FromSeconds(4);
+                Storyboard.SetTarget(delayAnimation, this.ItemContainer);
+                Storyboard.SetTargetProperty(delayAnimation, new PropertyPath("Opacity"));
+                timer.Children.Add(delayAnimation);
             }
             timer.Begin();
         }
@@ -257,7 +257,7 @@ namespace AlviRo.MainApp.Views.MainPage
 
             var img = this.ItemContainer.Children[0] as Image;
 
-            Storyboard scrollAnimation2 = new Storyboard();
+            Storyboard fadeAnimation = new Storyboard();
 
             DoubleAnimation da = new DoubleAnimation();
             da.From = 0.0;
@@ -265,15 +265,15 @@ namespace AlviRo.MainApp.Views.MainPage
             da.Duration = TimeSpan.FromSeconds(0.8);
             Storyboard.SetTarget(da, img);
             Storyboard.SetTargetProperty(da, new PropertyPath("Opacity"));
-            scrollAnimation2.Children.Add(da);
+            fadeAnimation.Children.Add(da);
 
             // The bottom image is moved to the top while transparent, then faded in over the
             // current one.
             this.ItemContainer.Children.Remove(img);
             img.Opacity = 0;
             this.ItemContainer.Children.Add(img);
-            scrollAnimation2.Begin();
-            scrollAnimation2.Completed += new EventHandler(Prevsb_Completed);
+            fadeAnimation.Begin();
+            fadeAnimation.Completed += new EventHandler(Prevsb_Completed);
 
             this.playingStoryboard = true;
         }
