@@ -16,7 +16,7 @@ namespace AlviRo.MainApp.Views.AppInfo
         /// <summary>
         /// An empty string means the query string has not been read yet. See OnNavigatedTo.
         /// </summary>
-        private string actionTypte = "";
+        private string actionType = "";
         private AppInfoViewModel appInfo;
         private string appId = "";
         private string AppEnName = "";
@@ -34,21 +34,21 @@ namespace AlviRo.MainApp.Views.AppInfo
             base.OnNavigatedTo(e);
             // The query is parsed only on the first arrival, so coming back from the SMS or e-mail
             // composer keeps the values already read.
-            if (this.actionTypte == "")
+            if (this.actionType == "")
             {
                 var typeStr = "";
-                string appTile=string.Empty;
+                string appName=string.Empty;
                 var dictionary = NavigationContext.QueryString;
                 dictionary.TryGetValue("type", out typeStr);
                 dictionary.TryGetValue("id", out appId);
-                dictionary.TryGetValue("name", out appTile);
+                dictionary.TryGetValue("name", out appName);
                 dictionary.TryGetValue("enName", out AppEnName);
                 dictionary.TryGetValue("category", out categoryEnName);
                 // Missing keys leave their values null. A missing name simply drops out of the
                 // title.
-                Title.Text = "把" + appTile + "分享给朋友";
-                this.actionTypte = typeStr;
-                if (actionTypte == "DoShare")
+                Title.Text = "把" + appName + "分享给朋友";
+                this.actionType = typeStr;
+                if (actionType == "DoShare")
                 {
                     // Opening with type=DoShare starts on the second panorama item, which holds
                     // the share buttons.
@@ -70,11 +70,11 @@ namespace AlviRo.MainApp.Views.AppInfo
 
         private void SMSShare_Click(object sender, RoutedEventArgs e)
         {
-            SmsComposeTask smSshareTask = new SmsComposeTask();
+            SmsComposeTask smsShareTask = new SmsComposeTask();
             // The share link is built from category, id and English name, in that order. Any of
             // these that was absent from the query string is left blank in the link.
-            smSshareTask.Body = string.Format("我发现了一个好玩的应用，你也来试试吧: http://app-portal.example/app/{0}/{1}_{2}.html",categoryEnName,appId,AppEnName);
-            smSshareTask.Show();
+            smsShareTask.Body = string.Format("我发现了一个好玩的应用，你也来试试吧: http://app-portal.example/app/{0}/{1}_{2}.html",categoryEnName,appId,AppEnName);
+            smsShareTask.Show();
         }
 
         private void MailShare_Click(object sender, RoutedEventArgs e)
@@ -88,16 +88,16 @@ namespace AlviRo.MainApp.Views.AppInfo
         {
             this.commentContent = CommentContent.Text;
             var client = new WebClient();
-            client.DownloadStringCompleted += wc_DownloadStringCompleted;
+            client.DownloadStringCompleted += client_DownloadStringCompleted;
             // Comments are posted under the fixed guest name with an empty password. Only the name
             // and the content are URL-encoded.
-            string p ="&ename=" + HttpUtility.UrlEncode("游客")+
+            string parameters ="&ename=" + HttpUtility.UrlEncode("游客")+
             "&pass=&id=" + appId+
             "&content=" + HttpUtility.UrlEncode(this.commentContent);
-            client.DownloadStringAsync(new Uri("http://app-portal.example/AppComment.aspx?c=&a=post&f=client" + p));
+            client.DownloadStringAsync(new Uri("http://app-portal.example/AppComment.aspx?c=&a=post&f=client" + parameters));
         }
 
-        void wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        void client_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             if (e.Error != null)
             {
