@@ -70,8 +70,8 @@ namespace AlviRo.MainApp.Views.AppInfo
         private void screenShotScrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             ScrollBar item = sender as ScrollBar;
-            var ss =item.GetValue(RangeBase.ValueProperty);
-            var tt =item.GetValue(RangeBase.MaximumProperty);
+            var value =item.GetValue(RangeBase.ValueProperty);
+            var maximum =item.GetValue(RangeBase.MaximumProperty);
 
         }
 
@@ -196,13 +196,13 @@ namespace AlviRo.MainApp.Views.AppInfo
         {
             if (e.AddedItems.Count > 0)
             {
-                var AppDownloadListItem = e.AddedItems[0] as AppVersion;
+                var version = e.AddedItems[0] as AppVersion;
                 (sender as ListBox).SelectedItem = null;
                 WebClient client = new WebClient();
                 
                 client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);
 
-                client.DownloadStringAsync(new Uri("http://wp.appstore.example/api/downloadlist.aspx?vid=" + AppDownloadListItem.VersionId));
+                client.DownloadStringAsync(new Uri("http://wp.appstore.example/api/downloadlist.aspx?vid=" + version.VersionId));
                 LoadingMask.Visibility = System.Windows.Visibility.Visible;
             }
         }
