@@ -235,9 +235,9 @@ namespace AlviRo.MainApp
         // Do not add any additional code to this method
         private void CompleteInitializePhoneApplication(object sender, NavigationEventArgs e)
         {
-            if (RootVisual != (UIElement)RootFrame)
+            if (RootVisual != RootFrame)
             {
-                RootVisual = (UIElement)RootFrame;
+                RootVisual = RootFrame;
             }
 
             // From here on the first-navigation hook is swapped for the per-navigation image
