@@ -19,7 +19,7 @@ namespace AlviRo.Components
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Only Visible maps back to true; Collapsed gives false.
-            return System.Windows.Visibility.Visible == ((System.Windows.Visibility)value) ? true : false;
+            return System.Windows.Visibility.Visible == ((System.Windows.Visibility)value);
         }
 
         #endregion

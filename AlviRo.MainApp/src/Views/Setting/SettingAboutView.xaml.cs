@@ -98,7 +98,7 @@ namespace AlviRo.MainApp.Views.Setting
 			ToggleSwitch toggleSwitch = sender as ToggleSwitch;
 			if (null != toggleSwitch)
 			{
-				(sender as ToggleSwitch).Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
+				toggleSwitch.Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace AlviRo.MainApp.Views.Setting
 			ToggleSwitch toggleSwitch = sender as ToggleSwitch;
 			if (null != toggleSwitch)
 			{
-				(sender as ToggleSwitch).Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
+				toggleSwitch.Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace AlviRo.MainApp.Views.Setting
 			ToggleSwitch toggleSwitch = sender as ToggleSwitch;
 			if (null != toggleSwitch)
 			{
-				(sender as ToggleSwitch).Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
+				toggleSwitch.Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace AlviRo.MainApp.Views.Setting
 			ToggleSwitch toggleSwitch = sender as ToggleSwitch;
 			if (null != toggleSwitch)
 			{
-				(sender as ToggleSwitch).Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
+				toggleSwitch.Content = (toggleSwitch.IsChecked.HasValue && toggleSwitch.IsChecked.Value) ? "开" : "关";
 			}
 		}
 
